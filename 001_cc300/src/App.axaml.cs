@@ -1,0 +1,50 @@
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Markup.Xaml;
+using System.Threading;
+using Avalonia.Input;
+
+namespace cc300
+{
+    public partial class App : Application
+    {
+        private static System.Threading.Timer HeartBeat;
+        public delegate void heartBeat();
+        public static event heartBeat? EvHeartBeat;
+
+        public override void Initialize()
+        {
+            AvaloniaXamlLoader.Load(this);
+        }
+
+        public override void OnFrameworkInitializationCompleted()
+        {
+            if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
+            {
+                desktop.MainWindow = new MainWindow();
+            }
+            
+            base.OnFrameworkInitializationCompleted();
+            // タイマのインスタンスを生成する
+            TimerState ts = new TimerState
+            {
+                Counter = 0
+            };
+            // timerCallback---
+            HeartBeat = new System.Threading.Timer(new TimerCallback(TimerTask), ts, 0, 1000);
+
+
+        }
+        private class TimerState
+        {
+            public int Counter;
+        }
+        private static void TimerTask(object? timerState)
+        {
+            // タイマーイベントハンドラ
+            if (EvHeartBeat != null) EvHeartBeat();
+        }
+
+
+    }
+}

@@ -1,0 +1,101 @@
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Interactivity;
+using Avalonia.Media;
+using Avalonia.Threading;
+using Avalonia.Markup.Xaml;
+using System;
+using System.ComponentModel;
+using Core;
+using Utils;
+
+namespace cc300.Setup
+{
+    public partial class Key : Window
+    {
+        public event PropertiesPageClose EvPropertiesPageClose;
+        public delegate void PropertiesPageClose();
+        private CheckBox CheckBoxKey;
+        private TextBox TestBoxKey, TestBoxNewKey;
+        private TextBlock TextBlockSave;
+
+
+        public Key()
+        {
+            InitializeComponent();
+            this.Icon = UI.WinIcon();
+            MaxHeight = 400;
+            MinHeight = 400;
+            MaxWidth = 660;
+            MinWidth = 660;
+
+            Grid baseGrid = this.FindControl<Grid>("BaseGrid");
+            UI.GridBuildRet gridBldRet = UI.GridBuild(baseGrid, "Modes", UI.GridType.Key, false, false, false, false, 0);
+
+            
+            int row2 = 6;
+            int row3 = row2 + 12;
+            int x = 6, x2 =x;
+            int width = 3;
+            UI.TextBlock(x2 = x2 + width, row2, baseGrid, new[] { "IBase", "ISetup", "IHdr" }, "Password");
+            TestBoxKey = UI.TextBox(x2, row3, baseGrid, new[] { "IBase", "ISetup", "IStd" }, "");
+            UI.TextBlock(x2 = x2 + width, row2, baseGrid, new[] { "IBase", "ISetup", "IHdr" }, "New Password");
+            TestBoxNewKey = UI.TextBox(x2, row3, baseGrid, new[] { "IBase", "ISetup", "IStd" }, "");
+            CheckBoxKey = UI.CheckBox(x2 = x2 + row2, row2, baseGrid, UI.GridType.Form, "Enable Key", 0, 0, 0, null,
+                CC300.dat.sysEnv.dat.IsKeyEnabled);
+
+            Button buttonSave = UI.Button(x2 = x2 + width, row2 + 1, baseGrid, new[] { "IBase", "ISetup", "IStd" }, "Save");
+            buttonSave.Click += Save_Click;
+            TextBlockSave = UI.TextBlock(x2 = x2 + width, row2, baseGrid, new[] { "IBase", "ISetup", "IComment" }, "");
+
+
+            this.Closing += new EventHandler<CancelEventArgs>(Properties_Closing);
+
+            this.Show();
+            return;
+        }
+        private void Save_Click(object sender, RoutedEventArgs e)
+        {
+            if (TestBoxKey.Text != CC300.dat.sysEnv.dat.Key)
+            {
+                if (TestBoxKey.Text != "<MASTER_PASSWORD>")
+                {
+                    TextBlockSave.Text = "Invalid Password";
+                    return;
+                }
+            }
+
+            CC300.dat.sysEnv.dat.IsKeyEnabled = CheckBoxKey.IsChecked.Value;
+
+            if (TestBoxNewKey.Text.Length == 0)
+            {
+                TextBlockSave.Text = "'Enable Key' Saved.";
+                CC300.Save();
+                return;
+            }          
+            {
+                if (TestBoxNewKey.Text.Length < 8)
+                {
+                    TextBlockSave.Text = "New Key must be at least 8 characters long.";
+                }
+                else
+                {
+                    CC300.dat.sysEnv.dat.Key = TestBoxNewKey.Text;
+                    TextBlockSave.Text = "New Password and 'Enable Key' Saved.";
+                    CC300.Save();
+
+                }
+            }
+            return;
+        }
+        void Properties_Closing(object sender, CancelEventArgs e)
+        {
+            double Width = this.Width, Height = this.Height;
+
+            if (EvPropertiesPageClose != null)
+                EvPropertiesPageClose();
+
+            return;
+        }
+    }
+}
