@@ -202,7 +202,7 @@ namespace cc300
                         case (int)Addr.DIData+3:
                             break;
 
-                        case >= (int)Addr.DOData when RegAddr <= (int)Addr.DOData+Core.IO.MaxIO - 1:
+                        case >= (int)Addr.DOData when RegAddr <= (int)Addr.DOData+Lannevio.IO.MaxIO - 1:
                             break;
                     }
                 }
@@ -426,7 +426,7 @@ namespace cc300
                 }
                 else if (reg == Reg.DIData)
                 {
-                    await modbusMaster.XmitFC03(1, Core.IO.MaxIO, (Addr)((int)Addr.DIData + 2));
+                    await modbusMaster.XmitFC03(1, Lannevio.IO.MaxIO, (Addr)((int)Addr.DIData + 2));
                     reg = Reg.Ht;
                 }
                 else if (reg == Reg.Ht)

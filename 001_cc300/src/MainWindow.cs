@@ -8,9 +8,9 @@ using Lannevio;
 using Avalonia.Layout;
 using Avalonia.Media;
 using System.ComponentModel;
-using MessageBox.Avalonia;
-using MessageBox.Avalonia.BaseWindows.Base;
-using MessageBox.Avalonia.Enums;
+using MsBox.Avalonia;
+using MsBox.Avalonia.Base;
+using MsBox.Avalonia.Enums;
 using Avalonia.Threading;
 using cc300.Setup;
 
@@ -392,8 +392,8 @@ namespace cc300
 					message = "No Error Detected.  Sensor is Unlocked. ";
 				}
 			}
-			IMsBoxWindow<ButtonResult> msgBox = MessageBoxManager.GetMessageBoxStandardWindow(title, message);
-			msgBox.Show();
+			IMsBox<ButtonResult> msgBox = MessageBoxManager.GetMessageBoxStandard(title, message);
+			msgBox.ShowAsync();
 		}
 
 		private void MasterSchedule_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -486,7 +486,7 @@ namespace cc300
 			if (!isLocked)
 			{
 				isLocked = true;
-				Env page = new Env();
+				Setup.Env page = new Setup.Env();
 				page.EvEnvPageClose += Environment_PageClose;	 
 			}
 		}
@@ -575,13 +575,13 @@ namespace cc300
 					Label[i].Text = CC300.dat.cc200[ActiveCC200].zone.dat[i].name;
 					spMode[i].IsVisible = true;
 					RefreshModeButton(i);
-					if (CC300.dat.cc200[ActiveCC200].zone.dat[i].tState == Lannevio.Zone.TState.ErrNone)
+					if (CC300.dat.cc200[ActiveCC200].zone.dat[i].tState == Zone.TState.ErrNone)
 					{
 						T[i].Text = CC300.dat.cc200[ActiveCC200].zone.dat[i].T.ToString() + "°C";
 					}
 					else
 					{
-						if (CC300.dat.cc200[ActiveCC200].zone.dat[i].tState == Lannevio.Zone.TState.ErrComms)
+						if (CC300.dat.cc200[ActiveCC200].zone.dat[i].tState == Zone.TState.ErrComms)
 						{
 							T[i].Text = "~~";
 						}
@@ -595,7 +595,7 @@ namespace cc300
 						}
 					}
 					SP[i].Text = CC300.dat.cc200[ActiveCC200].zone.dat[i].SPActive + "°C";
-					if (CC300.dat.cc200[ActiveCC200].zone.dat[i].SrcType == Zone.SrcTypeDef.Sen)
+					if (CC300.dat.cc200[ActiveCC200].zone.dat[i].SrcType == Lannevio.Zone.SrcTypeDef.Sen)
 					{
 						SrLockout[i].IsChecked = CC300.dat.cc200[ActiveCC200].zone.dat[i].IsSensorLockout;
 						SrLockout[i].IsVisible = true; 

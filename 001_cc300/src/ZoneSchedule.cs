@@ -1,4 +1,4 @@
-using MessageBox.Avalonia;
+using MsBox.Avalonia;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -18,7 +18,9 @@ namespace Lannevio
             PROBE,
             DHW,
             SCHED,
-            E_UFH
+            E_UFH,
+            None,
+            Heater
         }
 
         public enum SrcTypeDef
@@ -28,6 +30,7 @@ namespace Lannevio
             Dial,
             Digital,
             Zigbee,
+            Sen,
         }
 
         static int maxType = 0;

@@ -11,15 +11,14 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
 using Avalonia.Input;
 using Avalonia.Layout;
-using ScottPlot;
 
 namespace Utils
 {
     public class UI
     {
-        public enum GridType { User, Setup, CC300 }
-        public enum TxtType { Hrd, Txt, Comment, Space }
-        public enum CtrlWidth { Std, Short, Wide, Num, L1, L2, L3 }
+        public enum GridType { User, Setup, CC300, Main = CC300, Key = CC300, Row = CC300, Details = CC300, Standard = Setup, Col = Setup, DetailsPage = Setup, Form = Setup, None = Setup }
+        public enum TxtType { Hrd, Txt, Comment, Space, Std = Txt, TextWrap = Txt, Sub = Comment }
+        public enum CtrlWidth { Std, Short, Wide, Num, L1, L2, L3, Small = Short, MinWidth = Short, Standard = Std, SameAsRow = Std, SpinBox = Num }
         public enum BackLightControl { OFF, ON }
         private enum ImageButtonType { Std, Lg }
 
@@ -64,7 +63,7 @@ namespace Utils
             else if (ctrlWidth == CtrlWidth.Wide) s.Add("IWidthWide");
             else if (ctrlWidth == CtrlWidth.L1) s.Add("IWidthL1");
             else s.Add("IWidthStd");
-            Ctrl.Classes = new Avalonia.Controls.Classes(s);
+            Ctrl.Classes.Replace(s);
             Ctrl.Content = content;
             Ctrl.Tag = Tag;
             if (Width > 0)
@@ -112,7 +111,7 @@ namespace Utils
         public static void Button(ref Button Ctrl, string[] CSSParms, string content)
         {
             Ctrl = new Button();
-            Ctrl.Classes = new Avalonia.Controls.Classes(CSSParms);
+            Ctrl.Classes.Replace(CSSParms);
             Ctrl.Content = content;
         }
         /// <summary>
@@ -125,7 +124,7 @@ namespace Utils
         public static Button Button(StackPanel stackpanel, string content, int Tag = 0)
         {
             Button ctrl = new Button();
-            ctrl.Classes = new Avalonia.Controls.Classes(new string[] { "IBase", "ISetup", "IStd" });
+            ctrl.Classes.Replace(new string[] { "IBase", "ISetup", "IStd" });
             ctrl.Content = content;
             ctrl.Width = stackpanel.Width - 20;
             ctrl.Height = 30;
@@ -136,7 +135,7 @@ namespace Utils
         public static Button Button(StackPanel stackpanel, int width, string content, int Tag = 0)
         {
             Button ctrl = new Button();
-            ctrl.Classes = new Avalonia.Controls.Classes(new string[] { "IBase", "ISetup", "IStd" });
+            ctrl.Classes.Replace(new string[] { "IBase", "ISetup", "IStd" });
             ctrl.Content = content;
             ctrl.Width = width;
             ctrl.Height = 30;
@@ -155,7 +154,7 @@ namespace Utils
             else
                 s.Add("ISetup");
             s.Add("IStd");
-            Ctrl.Classes = new Avalonia.Controls.Classes(s);
+            Ctrl.Classes.Replace(s);
             Ctrl.Content = Content;
             Ctrl.Tag = Tag;
             Ctrl.IsChecked = IsChecked;
@@ -200,8 +199,8 @@ namespace Utils
                 else if (ctrlWidth == CtrlWidth.Num) s.Add("IWidthNum");
                 else s.Add("IWidthStd");
             }
-            Ctrl.Classes = new Avalonia.Controls.Classes(s);
-            Ctrl.Items = DataList;
+            Ctrl.Classes.Replace(s);
+            Ctrl.ItemsSource = DataList;
             if (idx < DataList.Count)
             {
                 Ctrl.SelectedIndex = idx;
@@ -233,10 +232,10 @@ namespace Utils
         public static ComboBox ComboBox(int row, int col, Grid BaseGrid, List<string> DataList, string[] CSSParms, int idx = 0, GridType gridType = GridType.Setup, CtrlWidth ctrlWidth = CtrlWidth.Std, int Height = 0, int Width = 0, int Tag = 0)
         {
             ComboBox Ctrl = new ComboBox();
-            Ctrl.Classes = new Avalonia.Controls.Classes(CSSParms);
+            Ctrl.Classes.Replace(CSSParms);
             if (DataList != null)
             {
-                Ctrl.Items = DataList;
+                Ctrl.ItemsSource = DataList;
                 if (idx < DataList.Count)
                 {
                     Ctrl.SelectedIndex = idx;
@@ -290,12 +289,12 @@ namespace Utils
             {
                 Ctrl = new ComboBox();
             }
-            Ctrl.Classes = new Avalonia.Controls.Classes(CSSParms);
+            Ctrl.Classes.Replace(CSSParms);
         }
         public static void ComboBox(ref ComboBox Ctrl, int row, int col, Grid BaseGrid, List<string> DataList, string[] CSSParms, int idx = 0)
         {
             UI.ComboBox(ref Ctrl, row, col, BaseGrid, CSSParms);
-            Ctrl.Items = DataList;
+            Ctrl.ItemsSource = DataList;
             if (idx < DataList.Count)
             {
                 Ctrl.SelectedIndex = idx;
@@ -308,14 +307,14 @@ namespace Utils
         public static void ComboBoxRefresh(ref ComboBox Ctrl, List<string> DataList, ref int idx)
         {
             Ctrl.SelectedIndex = 0;
-            Ctrl.Items = DataList;
+            Ctrl.ItemsSource = DataList;
             if (idx >= DataList.Count) idx = 0;
             Ctrl.SelectedIndex = idx;
         }
         public static void ComboBoxRefresh(ref Avalonia.Controls.ComboBox Ctrl, List<string> DataList, ref byte idx)
         {
             Ctrl.SelectedIndex = 0;
-            Ctrl.Items = DataList;
+            Ctrl.ItemsSource = DataList;
             if (idx >= DataList.Count) idx = 0;
             Ctrl.SelectedIndex = idx;
         }
@@ -332,7 +331,7 @@ namespace Utils
             else if (ctrlWidth == CtrlWidth.Wide) s.Add("IWidthWide");
             else if (ctrlWidth == CtrlWidth.Num) s.Add("IWidthNum");
             else s.Add("IWidthStd");
-            Ctrl.Classes = new Avalonia.Controls.Classes(s);
+            Ctrl.Classes.Replace(s);
             List<string> item;
             if (isSP)
             {
@@ -342,7 +341,7 @@ namespace Utils
             {
                 item = ListIdx(max, true, "", "");
             }
-            Ctrl.Items = item;
+            Ctrl.ItemsSource = item;
             int i = idx - min;
             if (i < item.Count)
             {
@@ -389,7 +388,7 @@ namespace Utils
         public static void ComboBoxRefresh(ref ComboBox Ctrl, int max, ref int idx)
         {
             Ctrl.SelectedIndex = 0;
-            Ctrl.Items = UI.ListIdx(max, true, "#", "");
+            Ctrl.ItemsSource = UI.ListIdx(max, true, "#", "");
             if (idx >= max) idx = 0;
             Ctrl.SelectedIndex = idx;
         }
@@ -420,8 +419,7 @@ namespace Utils
         /// <param name="AssetReference">Exmaple: "source/BaseScreen.png" </param>
         public static Bitmap AssetSource(string AssetReference)
         {
-            var assets = AvaloniaLocator.Current.GetService<IAssetLoader>();
-            Bitmap s = new Avalonia.Media.Imaging.Bitmap(assets.Open(new Uri("resm:cc300.Assets." + AssetReference)));
+            Bitmap s = new Avalonia.Media.Imaging.Bitmap(AssetLoader.Open(new Uri("resm:cc300.Assets." + AssetReference)));
             return s;
         }
         /// <summary>
@@ -429,13 +427,10 @@ namespace Utils
         /// </summary>
         /// <param name="plt"></param>
         /// <returns></returns>
-        public static Bitmap PlotToBitmap(Plot plt)
+        public static Bitmap PlotToBitmap(ScottPlot.Plot plt, int width = 800, int height = 600)
         {
-            System.Drawing.Bitmap s = new System.Drawing.Bitmap((System.Drawing.Image)plt.Render(false));
-            using (var memory = new System.IO.MemoryStream())
+            using (var memory = new System.IO.MemoryStream(plt.GetImageBytes(width, height, ScottPlot.ImageFormat.Png)))
             {
-                s.Save(memory, System.Drawing.Imaging.ImageFormat.Png);
-                memory.Position = 0;
                 Avalonia.Media.Imaging.Bitmap bitmapimage = new Avalonia.Media.Imaging.Bitmap(memory);
                 return bitmapimage;
             }
@@ -539,7 +534,7 @@ namespace Utils
             Grid.SetRowSpan(picPanel, 2);
             picPanel.Children.Add(ctrl);
             Button btn = new Button();
-            btn.Classes = new Avalonia.Controls.Classes("ICC300");
+            btn.Classes.Replace(new string[] { "ICC300" });
             btn.HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Center;
             btn.VerticalAlignment = Avalonia.Layout.VerticalAlignment.Top;
             btn.VerticalContentAlignment = Avalonia.Layout.VerticalAlignment.Center;
@@ -551,7 +546,7 @@ namespace Utils
         public static RadioButton RadioButton(int idx, StackPanel BaseStackPanel, string[] CSSParms, string label)
         {
             RadioButton Ctrl = new RadioButton();
-            Ctrl.Classes = new Avalonia.Controls.Classes(CSSParms);
+            Ctrl.Classes.Replace(CSSParms);
             Ctrl.Content = label;
             Ctrl.Tag = idx;
             BaseStackPanel.Children.Add(Ctrl);
@@ -562,7 +557,7 @@ namespace Utils
             RadioButton Ctrl = new RadioButton();
             Grid.SetRow(Ctrl, row);
             Grid.SetColumn(Ctrl, col);
-            Ctrl.Classes = new Avalonia.Controls.Classes(CSSParms);
+            Ctrl.Classes.Replace(CSSParms);
             Ctrl.Content = label;
             Ctrl.VerticalAlignment = Avalonia.Layout.VerticalAlignment.Top;
             Ctrl.Tag = Tag;
@@ -625,12 +620,12 @@ namespace Utils
                 for (int i = 0; i < dataList.Count; i++)
                 {
                     TextBlock label = new TextBlock();
-                    label.Classes = new Avalonia.Controls.Classes(new string[] { "IBase", "IUser", "IStd" } );
+                    label.Classes.Replace(new string[] { "IBase", "IUser", "IStd" });
                     label.Text = dataList[i].label;
                     labelStackPanel.Children.Add(label);
 
                     TextBlock data = new TextBlock();
-                    data.Classes = new Avalonia.Controls.Classes(new string[] { "IBase", "IUser", "IStd" });
+                    data.Classes.Replace(new string[] { "IBase", "IUser", "IStd" });
                     data.Text = dataList[i].data;
                     dataStackPanel.Children.Add(data);
                 }
@@ -655,7 +650,7 @@ namespace Utils
             if (txtType == TxtType.Hrd) s.Add("IHdr");
             else if (txtType == TxtType.Comment) s.Add("IComment");
             else s.Add("IStd");
-            Ctrl.Classes = new Avalonia.Controls.Classes(s);
+            Ctrl.Classes.Replace(s);
             if (text == null)
             {
                 Ctrl.Text = "??";
@@ -700,7 +695,7 @@ namespace Utils
             {
                 Ctrl.Text = text;
             }
-            Ctrl.Classes = new Avalonia.Controls.Classes(CSSParms);
+            Ctrl.Classes.Replace(CSSParms);
             Ctrl.FontSize = Fontsize;
             Grid.SetRow(Ctrl, row);
             Grid.SetRowSpan(Ctrl, rowspan);
@@ -731,7 +726,7 @@ namespace Utils
             {
                 Ctrl.Text = text;
             }
-            Ctrl.Classes = new Avalonia.Controls.Classes(CSSParms);
+            Ctrl.Classes.Replace(CSSParms);
             Ctrl.TextWrapping = Avalonia.Media.TextWrapping.Wrap;
         }
         public static void TextBlock(ref TextBlock Ctrl, int row, int col, string[] CSSParms, string text)
@@ -763,7 +758,7 @@ namespace Utils
             if (txtType == TxtType.Hrd) s.Add("IHdr");
             else if (txtType == TxtType.Comment) s.Add("IComment");
             else s.Add("IStd");
-            Ctrl.Classes = new Avalonia.Controls.Classes(s);
+            Ctrl.Classes.Replace(s);
             Ctrl.Text = text;
             Ctrl.Width = Width;
             Ctrl.Height = Height;
@@ -784,7 +779,7 @@ namespace Utils
             {
                 Ctrl.Text = text;
             }
-            Ctrl.Classes = new Avalonia.Controls.Classes(CSSParms);
+            Ctrl.Classes.Replace(CSSParms);
             Ctrl.FontSize = Fontsize;
             Ctrl.HorizontalAlignment = HorizontalAlignment.Left;
             Ctrl.VerticalAlignment = VerticalAlignment.Top;
@@ -1159,9 +1154,8 @@ namespace Utils
         /// <returns>Avalonia.Controls.WindowIcon</returns>
         public static WindowIcon WinIcon()
         {
-            var assets = AvaloniaLocator.Current?.GetService<IAssetLoader>();
             var assembly_name = Assembly.GetExecutingAssembly().GetName().Name;
-            IBitmap bitmap = new Avalonia.Media.Imaging.Bitmap(assets?.Open(new Uri($"avares://{assembly_name}/Assets/favicon.ico")));
+            Bitmap bitmap = new Avalonia.Media.Imaging.Bitmap(AssetLoader.Open(new Uri($"avares://{assembly_name}/Assets/favicon.ico")));
             return new Avalonia.Controls.WindowIcon(bitmap);
         }
 
@@ -1593,7 +1587,7 @@ namespace Utils
                             }
                             items.Add(cbi);
                         }
-                        Ctrl.Items = items;
+                        Ctrl.ItemsSource = items;
                     }
                 }
             }
@@ -1630,7 +1624,7 @@ namespace Utils
                             }
                             items.Add(cbi);
                         }
-                        Ctrl2.Items = items;
+                        Ctrl2.ItemsSource = items;
                     }
                 }
             }

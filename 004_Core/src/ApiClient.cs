@@ -113,7 +113,7 @@ namespace Core
             {
                 lock (locker)
                 {
-                    if (module.isProductEnabled && Dat.WeatherApiEnable)
+                    if (module.IsProductEnabled && Dat.WeatherApiEnable)
                     { if (_Weather.IsValid) return (true); }
                     return (false);
                 }
@@ -223,7 +223,7 @@ namespace Core
         /// </summary>
         private async void Modules_EvHeartbeat30Min()
         {
-            if(module.isProductEnabled && Dat.WeatherApiEnable) Weather = await WeatherGet();
+            if(module.IsProductEnabled && Dat.WeatherApiEnable) Weather = await WeatherGet();
         }
 
 

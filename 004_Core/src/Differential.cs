@@ -39,7 +39,7 @@ namespace Core
             if (dir == DatIODirDef.Write)
                 buf = new byte[100];
             int x = 0;
-            File.BufIO(ref buf, ref x, dir, ref DHWPriority.Dat.Enable);
+            File.BufIO(ref buf, ref x, dir, ref Dat.Enable);
             newBuf = new byte[x + 1];
             Array.Copy(buf, newBuf, newBuf.Length);
             return (newBuf);

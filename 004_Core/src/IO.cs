@@ -28,7 +28,7 @@ namespace Core
         public static int IOModuleIdx;
         /// <summary>
         /// Scans a 16 by 16 relay grid for module IOIdx. It returns true at the first relay whose
-        /// type is not Unused, and false if none is used.
+        /// type is not Undef, and false if none is used.
         /// </summary>
         public static bool IsInUse(int IOIdx)
         {
@@ -37,7 +37,7 @@ namespace Core
             {
                 for (int k = 0; k < 16; k++)
                 {
-                    if(Relay.cfg.RelayType[IOIdx,j,k] != Relay.RelayTypeDef.Unused)
+                    if(Relay.cfg.RelayType[IOIdx,j,k] != Relay.RelayTypeDef.Undef)
                         return (true);
                 }
             }

@@ -34,7 +34,7 @@ namespace Core
 			int idx;
 			byte[] res;
 
-			if(dir == Utils.DatIODirDef.IODir_Load)buf = new byte[100]; 
+			if(dir == Utils.DatIODirDef.Write)buf = new byte[100]; 
 
 			idx = 0;
 

@@ -359,7 +359,7 @@ namespace Core
 							{
 								// RelayAdditions option needed
 								// ***Seems right to disable user setup of relays at this time***
-								if(RelayAdv.module.IsProductEnabled || Ctrl == 0)
+								if(RelayC1Ext.module.IsProductEnabled || Ctrl == 0)
 								{
 									// Slots run in ascending order, so enable and fail slots are
 									// applied after every active slot and can override it. Without
@@ -506,7 +506,7 @@ namespace Core
 			// Saving is allowed only with the advanced relay product or the file-save override.
 			bool res = false;
 
-			if(RelayAdv.module.IsProductEnabled || FileSaveOverride)
+			if(RelayC1Ext.module.IsProductEnabled || FileSaveOverride)
 			{
 				res = true;
 			}
@@ -624,7 +624,7 @@ namespace Core
 								for(mz = 0; mz < Env.Dat.max_zones; mz++) 
 								{
 									if( Mod == Zone.ZonePf[mz].SrcZnIORef 				// match this relay module with source of UFH data - still indirect
-									 && Zone.ZonePf[mz].Type == Zone.ZnTypeDef.UFH 		// must be UFH zone
+									 && Zone.ZonePf[mz].Type == Lannevio.Zone.Type.UFH 		// must be UFH zone
 									 && Zone.ZonePf[mz].zHt == true 					// check each zone
 									 && Env.IsSysCoolingOverrideHeating == false)res = true;
 								}

@@ -33,7 +33,7 @@ namespace Core
             if (dir == Utils.DatIODirDef.Write)
                 buf = new byte[100];
             int x = 0;
-            Utils.File.BufIO(ref buf, ref x, dir, ref DHWPriority.Dat.Enable);
+            Utils.File.BufIO(ref buf, ref x, dir, ref Dat.Enable);
             newBuf = new byte[x + 1];
             Array.Copy(buf, newBuf, newBuf.Length);
             return (newBuf);
@@ -56,7 +56,7 @@ namespace Core
                 // reading, drops the flag on the next pass.
                 Zone.ZonePf[z].zRH = false;
 
-                if (module.isProductEnabled)
+                if (module.IsProductEnabled)
                 {
                     if (Zone.ZonePf[z].IsEnableCrtlRh && Zone.ZonePf[z].IsRhValid)
                     {

@@ -91,7 +91,7 @@ namespace cc300.Setup
                 if (i == 0)
                 {
                     UI.TextBlock(x2, TMinRow, baseGrid, new[] { "IBase", "ISetup", "IStd" }, "SP OFF");
-                    SP_Off = UI.ComboBoxNum(x2, IOrow, baseGrid, 0, CC300.dat.sysEnv.dat.MinSB, true, UI.GridType.Form, UI.CtrlWidth.SpinBox, CC300.dat.sysEnv.dat.zoneModeProfiles[i].SP_OFF);
+                    SP_Off = UI.ComboBoxNum(x2, IOrow, baseGrid, 0, CC300.dat.sysEnv.dat.MaxSP, true, UI.GridType.Form, UI.CtrlWidth.SpinBox, CC300.dat.sysEnv.dat.zoneModeProfiles[i].SP_OFF);
 
                     UI.TextBlock(x2, OProw, baseGrid, new[] { "IBase", "ISetup", "IStd" }, "Setback");
                     SB = UI.ComboBoxNum(x2, SBValrow, baseGrid, 0, CC300.dat.sysEnv.dat.MinSB, true, UI.GridType.Form, UI.CtrlWidth.SpinBox, CC300.dat.sysEnv.dat.zoneModeProfiles[i].SB);
@@ -112,7 +112,7 @@ namespace cc300.Setup
             }
             
             
-            this.Closing += new EventHandler<CancelEventArgs>(Env_Closing);
+            this.Closing += Env_Closing;
             this.Show();
 
             return;

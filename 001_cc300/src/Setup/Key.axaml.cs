@@ -49,7 +49,7 @@ namespace cc300.Setup
             TextBlockSave = UI.TextBlock(x2 = x2 + width, row2, baseGrid, new[] { "IBase", "ISetup", "IComment" }, "");
 
 
-            this.Closing += new EventHandler<CancelEventArgs>(Properties_Closing);
+            this.Closing += Properties_Closing;
 
             this.Show();
             return;

@@ -84,7 +84,7 @@ namespace cc300.Setup
 
         private void NewCC200_Click(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
         {
-            CC300.dat.cc200.Add(new CC200());
+            CC300.dat.cc200.Add(new cc300.CC200());
             Refresh();
         }
 
@@ -139,7 +139,7 @@ namespace cc300.Setup
                 ComboBox Port = new ComboBox();
                 Port.Width = 120;
                 Port.Height = 35;
-                Port.Items = Ports;
+                Port.ItemsSource = Ports;
                 Port.Tag = i;
 
                 for (int j = 0; j < Ports.Count; j++)
@@ -159,7 +159,7 @@ namespace cc300.Setup
                 ComboBox Addr = new ComboBox();
                 Addr.Width = 120;
                 Addr.Height = 35;
-                Addr.Items = Utils.UI.ListIdx(100, true, "#");
+                Addr.ItemsSource = Utils.UI.ListIdx(100, true, "#");
                 Addr.Tag = i;
                 Addr.SelectedIndex = CC300.dat.cc200[i].env.dat.addr;
                 Addr.SelectionChanged += Addr_SelectionChanged;

@@ -61,13 +61,13 @@ namespace cc300.Setup
                 ZnId[i] = UI.TextBlock(x, y1, baseGrid, new[] { "IBase", "ISetup", "IStd" }, (i + 1).ToString());
 
                 ZnLabel[i] = UI.TextBox(x, y2, baseGrid, new[] { "IBase", "ISetup", "IStd" }, CC300.dat.cc200[CC200Idx].zone.dat[i].name);
-                ZnType[i] = UI.ComboBox(x, y3, baseGrid, Enumeration.GetEnumList<Zone.Type>(), new[] { "IBase", "ISetup", "IStd" }, (int)CC300.dat.cc200[CC200Idx].zone.dat[i].type);
+                ZnType[i] = UI.ComboBox(x, y3, baseGrid, Enumeration.GetEnumList<Lannevio.Zone.Type>(), new[] { "IBase", "ISetup", "IStd" }, (int)CC300.dat.cc200[CC200Idx].zone.dat[i].type);
                 ZnType[i].Height = 28;
 
                 x = x + width;
             }
 
-            this.Closing += new EventHandler<CancelEventArgs>(Env_Closing);
+            this.Closing += Env_Closing;
 
             Refresh();
             this.Show();
@@ -141,10 +141,10 @@ namespace cc300.Setup
         void Env_Closing(object sender, CancelEventArgs e)
         {
             double Width = this.Width, Height = this.Height;
-            for (int i = 0; i < Zone.MaxMode; i++)
+            for (int i = 0; i < 32; i++)
             {
                 CC300.dat.cc200[cc200Idx].zone.dat[i].name = ZnLabel[i].Text;
-                CC300.dat.cc200[cc200Idx].zone.dat[i].type = (Zone.Type)ZnType[i].SelectedIndex;
+                CC300.dat.cc200[cc200Idx].zone.dat[i].type = (Lannevio.Zone.Type)ZnType[i].SelectedIndex;
 
             }
 

@@ -1,0 +1,4 @@
+namespace cc300.Setup
+{
+    public delegate void PageClose();
+}
