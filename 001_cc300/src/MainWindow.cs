@@ -451,7 +451,9 @@ namespace cc300
 		{
 			ActiveCC200 = (int)((Button)sender).Tag;
 			RefreshPage();
-			RefreshCC200s();
+			// recolour in place: a rebuilt button would never see the second click of a double-click
+			foreach (Button button in System.Linq.Enumerable.OfType<Button>(SP_CC200.Children))
+				button.Foreground = new SolidColorBrush((int)button.Tag == ActiveCC200 ? Colors.OrangeRed : Colors.Black, 1.0);
 		}
 		
 		private void ButtonRegister_Click(object sender, RoutedEventArgs e)

@@ -13,7 +13,7 @@ namespace cc300.Model
         /// </summary>
         public static string Get()
         {
-            string dir = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "cc300");
+            string dir = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "cc300");
             Directory.CreateDirectory(dir);
             return dir + System.IO.Path.DirectorySeparatorChar;
         }
