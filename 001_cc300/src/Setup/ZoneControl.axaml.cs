@@ -68,12 +68,12 @@ public class ZoneControl : Window
         TextBlock lblCoilMB300 = Utils.UI.TextBlock(xOffset, yRow, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "Card In/Out");
         TextBlock lblCoilMB300Info = Utils.UI.TextBlock(xOffset = xOffset + 2, yRow, baseGrid, Utils.UI.GridType.DetailsPage, Utils.UI.TxtType.TextWrap,
 "When the Digital Input is OPEN the Card is OUT. The set-point follow the programmed Card out set-point set in the environment.  " +
-"When the Digital Input is CLOSED the Card is IN. The Set-point follows the schedule.");
+"When the Digital Input is CLOSED the Card is IN. The Set-point follows the schedule.", 8, 30, 380);
         xOffset = xOffset + 8;
         TextBlock lblImpliedBits = Utils.UI.TextBlock(xOffset, yRow, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "Window Open/Closed");
         TextBlock lblImpliedBitsInfo = Utils.UI.TextBlock(xOffset = xOffset + 2, yRow, baseGrid, Utils.UI.GridType.DetailsPage, Utils.UI.TxtType.TextWrap,
 "When the Digital Input is OPEN the Window is Open. The set-point follow the programmed Window Open set-point set in the environment. " +
-"When the Digital Input is CLOSED the Window is Closed. The set-point follows the schedule set-point. Window Open taked precedence over all other states. The set-point follows the programmed Window Open Set-point set in the environment.");
+"When the Digital Input is CLOSED the Window is Closed. The set-point follows the schedule set-point. Window Open taked precedence over all other states. The set-point follows the programmed Window Open Set-point set in the environment.", 14, 30, 380);
 
         Button btnGetZoneTypes = Utils.UI.Button(3, yRow + 14, baseGrid, Utils.UI.GridType.DetailsPage, Utils.UI.CtrlWidth.MinWidth, "Get Zone Types");
 
