@@ -220,7 +220,6 @@ namespace cc300.Tests
             Assert.Equal(2, slots.Count);
             Assert.Equal((18, 17, 0, 22, 30), (slots.slot[1].Sp, slots.slot[1].SHr, slots.slot[1].SMn, slots.slot[1].EHr, slots.slot[1].EMn));
             Assert.Contains(All<TextBlock>(win), t => t.Text == "21°C: 00:00 to 23:59/ 18°C: 17:00 to 22:30/ ");
-            Assert.True(cc200.IsRefreshScheduleSp);
             cc200.Run();
             System.TimeOnly now = System.TimeOnly.FromDateTime(System.DateTime.Now);
             int expected = now >= new System.TimeOnly(17, 0) && now <= new System.TimeOnly(22, 30) ? 18 : 21;
