@@ -121,8 +121,10 @@ namespace cc300.Tests
             Assert.False(Out());
             Relay.Exec(t.AddHours(1));
             Assert.False(Out());
-            Relay.Exec(t.AddHours(1).AddSeconds(1));
-            Assert.True(Out());
+            bool[] cycle = Run(t.AddHours(1).AddSeconds(1), 61);
+            Assert.True(cycle[0]);
+            Assert.True(cycle[59]);
+            Assert.False(cycle[60]);
 
             Relay.cfg.Tmr[0, 1].FlushEnable = true;
             Relay.cfg.Tmr[0, 1].FlushStartHr = 6;

@@ -437,7 +437,6 @@ namespace Core
 								if(RelayState[Mod,Rly].TmrCycle == 0)
 								{
 									RelayState[Mod,Rly].TmrCycle = cfg.Tmr[Mod,Rly].CycleInterval;
-									RelayState[Mod,Rly].TmrCycleDuration = 0;
 								}
 								else
 								{
