@@ -193,6 +193,10 @@ namespace cc300.Tests
             CC300.Init();
             Assert.Equal(1800, CC300.dat.sysEnv.dat.MainPageWidth);
             Assert.Equal(ZoneSchedule.seasons.Summer, CC300.dat.sysEnv.dat.ActiveSeason);
+            MainWindow restarted = new MainWindow();
+            restarted.Show();
+            Assert.Equal("Summer", All<ComboBox>(restarted).Single(c => c.Items.Contains("Summer")).SelectedItem);
+            restarted.Close();
         }
 
         [AvaloniaFact]

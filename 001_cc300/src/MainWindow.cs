@@ -303,7 +303,7 @@ namespace cc300
 
 				Schedule[zn].Height = 18.0;
 			}
-			MasterSchedule = Utils.UI.ComboBox(2, Grid.GetColumn(headerSchedule), BaseGrid, Utils.Enumeration.GetEnumList<ZoneSchedule.seasons>(), Utils.UI.GridType.Main, Utils.UI.CtrlWidth.Standard, 0, false, null, 0, 0);
+			MasterSchedule = Utils.UI.ComboBox(2, Grid.GetColumn(headerSchedule), BaseGrid, Utils.Enumeration.GetEnumList<ZoneSchedule.seasons>(), Utils.UI.GridType.Main, Utils.UI.CtrlWidth.Standard, (int)CC300.dat.sysEnv.dat.ActiveSeason, false, null, 0, 0);
 			MasterSchedule.SelectionChanged += new EventHandler<SelectionChangedEventArgs>(MasterSchedule_SelectionChanged);
 			ButtonZoneControl = Utils.UI.Button(2, Grid.GetColumn(headerSchedule) + 12, BaseGrid, Utils.UI.GridType.Main, Utils.UI.CtrlWidth.Standard, "Zone Control", 0, 0, null);
 			ButtonZoneControl.Click += ButtonZoneControl_Click;
