@@ -95,12 +95,17 @@ namespace cc300.Tests
             Setup.Env env = Last<Setup.Env>();
             Assert.Equal(14, All<CheckBox>(env).Count());
             All<CheckBox>(env).Single(c => (c.Content as string) == "On 1 Hour").IsChecked = true;
+            ComboBox onT = All<ComboBox>(env).Where(c => !((string)c.Items[0]).EndsWith("°C")).ElementAt((int)Zone.Modes.OnTMins);
+            Assert.Equal("20", ((string)onT.SelectedItem).Trim());
+            onT.SelectedIndex = 25;
+            string picked = ((string)onT.SelectedItem).Trim();
             env.Close();
             Dispatcher.UIThread.RunJobs();
 
             SysEnv.ZoneModeProfile schedule = CC300.dat.sysEnv.dat.zoneModeProfiles[(int)Zone.Modes.ScheduleH];
             Assert.True(CC300.dat.sysEnv.dat.zoneModeProfiles[(int)Zone.Modes.On1Hr].IsEnabled);
             Assert.Equal((21, 18, 4), (schedule.SP, schedule.SP_OFF, schedule.SB));
+            Assert.Equal(picked, CC300.dat.sysEnv.dat.zoneModeProfiles[(int)Zone.Modes.OnTMins].TMins.ToString());
             Assert.Equal(4 * 33, ModeButtons(win).Length);
         }
 

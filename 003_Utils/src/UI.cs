@@ -339,7 +339,7 @@ namespace Utils
             }
             else
             {
-                item = ListIdx(max, true, "", "");
+                item = ListIdx(max, false, "", "");
             }
             Ctrl.ItemsSource = item;
             int i = idx - min;
