@@ -4,7 +4,11 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Modbus;
 using System.IO.Ports;
+using System.Linq;
 using System.Threading;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
 using Xunit;
 using Addr = System.IO.Modbus.RegMapping.Addr;
 using static cc300.Tests.TestApp;
@@ -89,6 +93,40 @@ namespace cc300.Tests
 
             cc200.UploadZoneLabel(2);
             Assert.True(SpinWait.SpinUntil(() => z[2].name == "Loft", 2000));
+        }
+
+        [AvaloniaFact]
+        public void ControllerSetup_UploadFillsTheFieldsThenKeepsTheUsersEdits()
+        {
+            using var pty = new PtyPair();
+            StartStandIn(pty.A, "MaxZones = 2\nZone1 = Hall, 19, 0, 21, 0, 2, 5\nZone2 = Den, 22, 0, 20, 0, 8, 1\n");
+            CC200 cc200 = FreshWithController(2, pty.B);
+            int replies = 0;
+            cc200.modbusMasterRcvdEv += () => replies++;
+            // opened as the main window opens it on a double-click; the dispatcher is not run while
+            // the upload goes on, so that no other window's heartbeat puts a poll in its way
+            Setup.CC200 page = new Setup.CC200(0);
+            bool typesIn = false;
+            cc200.pingCompleteEv += () => typesIn = true;
+            TextBox[] labels = All<TextBox>(page).TakeLast(32).ToArray();
+            ComboBox[] types = All<ComboBox>(page).TakeLast(32).ToArray();
+            cc200.Run();
+            Assert.True(SpinWait.SpinUntil(() => typesIn, 5000));
+            Dispatcher.UIThread.RunJobs();
+            Assert.Equal(("Den", (int)Lannevio.Zone.Type.Heater), (labels[1].Text, types[1].SelectedIndex));
+
+            labels[0].Text = "Lounge";
+            types[0].SelectedIndex = (int)Lannevio.Zone.Type.UFH;
+            for (int n = replies + 1, last = replies + 3; n <= last; n++)
+            {
+                cc200.Run();
+                Assert.True(SpinWait.SpinUntil(() => replies >= n, 2000));
+            }
+            Dispatcher.UIThread.RunJobs();
+            Assert.Equal(("Lounge", (int)Lannevio.Zone.Type.UFH), (labels[0].Text, types[0].SelectedIndex));
+
+            page.Close();
+            Assert.Equal(("Lounge", Lannevio.Zone.Type.UFH), (cc200.zone.dat[0].name, cc200.zone.dat[0].type));
         }
 
         [Fact]

@@ -13,7 +13,7 @@ namespace cc300.Setup
 {
     public partial class CC200 : Window
     {
-        private enum SMUpload { Zones, Labels, Types };
+        private enum SMUpload { Zones, Labels, Types, Done };
         private SMUpload smUpload = SMUpload.Zones;
         private int ZnIdx = 0, cc200Idx;
         public event PageClose EvCC200PageClose;
@@ -38,6 +38,7 @@ namespace cc300.Setup
             ZnType = new ComboBox[32];
 
             CC300.dat.cc200[CC200Idx].modbusMasterRcvdEv += CC200_modbusMasterRcvdEv;
+            CC300.dat.cc200[CC200Idx].pingCompleteEv += CC200_pingCompleteEv;
 
             Button buttonSave = UI.Button(2, 6, baseGrid, new[] { "IBase", "ISetup", "IStd" }, "Upload");
             buttonSave.Click += Upload_Click;
@@ -102,6 +103,10 @@ namespace cc300.Setup
         }
         private void CC200_modbusMasterRcvdEv()
         {
+            if (smUpload == SMUpload.Done)
+            {
+                return;
+            }
 
             if (smUpload == SMUpload.Zones)
             {
@@ -127,6 +132,15 @@ namespace cc300.Setup
             Refresh();
 
             return;
+        }
+        private void CC200_pingCompleteEv()
+        {
+            // the reply with the types ends the upload: the fields then keep the user's edits
+            if (smUpload == SMUpload.Types)
+            {
+                smUpload = SMUpload.Done;
+                Refresh();
+            }
         }
         private void Upload_Click(object sender, RoutedEventArgs e)
         {
