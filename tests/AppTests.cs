@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
@@ -137,6 +138,15 @@ namespace cc300.Tests
         [AvaloniaFact]
         public void ZoneRows_ModeButtonsSensorLockAndStatus()
         {
+            // with no controller yet, the rows' buttons are there but do nothing
+            Fresh();
+            MainWindow empty = new MainWindow();
+            empty.Show();
+            Click(ModeButtons(empty).First(b => (int)b.Tag == (int)Zone.Modes.ScheduleH));
+            Click(ModeButtons(empty).First(b => (int)b.Tag == 100 + (int)Zone.Modes.PreHeat));
+            Click(Button(empty, "!"));
+            empty.Close();
+
             CC200 cc200 = FreshWithController(3);
             cc200.zone.dat[0].SrcType = Lannevio.Zone.SrcTypeDef.Sen;
             CC300.Save();
@@ -169,6 +179,34 @@ namespace cc300.Tests
             Window box = Opened.Last(w => w.Title == "Status Zone 1");
             Assert.Contains(Avalonia.VisualTree.VisualExtensions.GetVisualDescendants(box).OfType<TextBox>(),
                 t => (t.Text ?? "").Contains("Sensor is Unlocked."));
+        }
+
+        [AvaloniaFact]
+        public void Settings_AnUnreadableFileIsKeptAsideAndAFailedSaveIsShown()
+        {
+            Fresh();
+            string file = Model.Path.Get() + "cc300.Dat";
+            File.WriteAllText(file, "");
+            CC300.Init();
+            Assert.NotNull(CC300.dat);
+            File.WriteAllText(file, "{\"sysEnv\":");
+            CC300.Init();
+            Assert.True(WaitFor(() => Opened.Any(w => w.Title == "cc300")));
+            CC300.Save();
+            Assert.Equal("{\"sysEnv\":", File.ReadAllText(file + ".bad"));
+
+            File.Delete(file);
+            Directory.CreateDirectory(file);
+            Opened.Clear();
+            try
+            {
+                CC300.Save();
+                Assert.True(WaitFor(() => Opened.Any(w => w.Title == "cc300")));
+            }
+            finally
+            {
+                Directory.Delete(file);
+            }
         }
 
         [AvaloniaFact]

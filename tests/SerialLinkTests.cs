@@ -112,6 +112,7 @@ namespace cc300.Tests
             ComboBox[] types = All<ComboBox>(page).TakeLast(32).ToArray();
             cc200.Run();
             Assert.True(SpinWait.SpinUntil(() => typesIn, 5000));
+            Assert.Equal("Zone #3", cc200.zone.dat[2].name);
             Dispatcher.UIThread.RunJobs();
             Assert.Equal(("Den", (int)Lannevio.Zone.Type.Heater), (labels[1].Text, types[1].SelectedIndex));
 
@@ -149,6 +150,13 @@ namespace cc300.Tests
                 byte[] reply = CRC.AddCRC(new byte[] { 1, 3, 2, 0, 7, 0, 0 });
                 if (!goodCrc) reply[6] ^= 0xFF;
                 slave.Write(reply, 0, reply.Length);
+                Assert.Equal(goodCrc, SpinWait.SpinUntil(() => received == 7, 700));
+
+                received = -1;
+                master.XmitFC06(1, Addr.ZoneDemandMask, 7).Wait();
+                for (int n = 0; n < 8; n += slave.Read(request, n, 8 - n)) { }
+                if (!goodCrc) request[7] ^= 0xFF;
+                slave.Write(request, 0, request.Length);
                 Assert.Equal(goodCrc, SpinWait.SpinUntil(() => received == 7, 700));
             }
         }

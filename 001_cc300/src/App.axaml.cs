@@ -42,7 +42,7 @@ namespace cc300
         private static void TimerTask(object? timerState)
         {
             // タイマーイベントハンドラ
-            if (EvHeartBeat != null) EvHeartBeat();
+            EvHeartBeat?.Invoke();
         }
 
 

@@ -258,7 +258,7 @@ namespace cc300
             secCntr++;
             if (secCntr == 60 || IsRefreshScheduleSp == true)
             {
-                secCntr = 0;
+                secCntr %= 60;
                 IsRefreshScheduleSp = false;
                 DateTime dt = DateTime.Now;
                 RefreshScheduleSetPoints((int)CC300.dat.sysEnv.dat.ActiveSeason, new TimeOnly(dt.Hour, dt.Minute));

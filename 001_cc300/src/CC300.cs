@@ -1,4 +1,5 @@
 using cc300.Model;
+using MsBox.Avalonia;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -56,7 +57,7 @@ namespace cc300
             }
             catch (Exception ex)
             {
-                var err = ex.ToString();
+                MessageBoxManager.GetMessageBoxStandard("cc300", "The settings were not saved. " + ex.Message).ShowAsync();
             }
         }
 
@@ -69,11 +70,17 @@ namespace cc300
                 {
                     jsonString = sr.ReadToEnd();
                 }
-                dat = JsonConvert.DeserializeObject<Dat>(jsonString);
+                dat = JsonConvert.DeserializeObject<Dat>(jsonString) ?? dat;
+            }
+            catch (FileNotFoundException)
+            {
             }
             catch (Exception ex)
             {
-                var err = ex.ToString();
+                // a file that cannot be parsed is kept aside, as the next Save writes over it
+                if (ex is JsonException) File.Copy(Model.Path.Get() + "cc300.Dat", Model.Path.Get() + "cc300.Dat.bad", true);
+                MessageBoxManager.GetMessageBoxStandard("cc300", "The settings could not be read and start from their defaults"
+                    + (ex is JsonException ? "; the file is kept as cc300.Dat.bad" : "") + ". " + ex.Message).ShowAsync();
             }
         }
 

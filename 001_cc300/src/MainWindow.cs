@@ -106,6 +106,7 @@ namespace cc300
 			BaseGrid?.Children.Clear();
 			Title = "cc300 - Rev " + GetType().Assembly.GetName().Version.ToString();
 			App.EvHeartBeat -= App_EvHeartBeat;
+			Closing -= MainWindow_Closing;
 			Closing += MainWindow_Closing;
 			Utils.UI.GridBuild(BaseGrid, "", Utils.UI.GridType.Main, false, false, false, false, 0);
 
@@ -273,7 +274,7 @@ namespace cc300
 					}
 				}
 				Utils.UI.TextBlock(ref T[zn], (row + zn * 2), Grid.GetColumn(headerT), BaseGrid, new string[3] { "ISetup", "IBase", "IStd" });
-				Utils.UI.TextBlock(ref SP[zn], (row + zn * 2), Grid.GetColumn(headerSP), BaseGrid, new string[3] { "IUsISetuper", "IBase", "IStd" });
+				Utils.UI.TextBlock(ref SP[zn], (row + zn * 2), Grid.GetColumn(headerSP), BaseGrid, new string[3] { "ISetup", "IBase", "IStd" });
 				Utils.UI.TextBlock(ref StHt[zn], (row + zn * 2), Grid.GetColumn(headerHt), BaseGrid, new string[3] { "ISetup", "IBase", "IStd" });
 				if (CC300.dat.sysEnv.dat.zoneModeProfiles[1].IsEnabled)
 				{
@@ -364,6 +365,7 @@ namespace cc300
 
 		private void Status_Click(object? sender, RoutedEventArgs? e)
 		{
+			if (ActiveCC200 >= CC300.dat.cc200.Count) return;
 			int zoneIdx = (int)((Button)sender).Tag;
 			string message = "";
 			string title = "Status Zone " + (zoneIdx + 1);
@@ -405,6 +407,7 @@ namespace cc300
 
 		private void SrLockout_Tapped(object sender, RoutedEventArgs e)
 		{
+			if (ActiveCC200 >= CC300.dat.cc200.Count) return;
 			int zoneIdx = (int)((CheckBox)sender).Tag;
 			CC300.dat.cc200[ActiveCC200].zone.dat[zoneIdx].IsSensorLockout = (bool)SrLockout[zoneIdx].IsChecked;
 			CC300.Save();
@@ -412,6 +415,7 @@ namespace cc300
 
 		private void Mode_Click(object sender, RoutedEventArgs e)
 		{
+			if (ActiveCC200 >= CC300.dat.cc200.Count) return;
 			int tag = (int)((Button)sender).Tag;
 			int zoneIdx = tag / 100;
 			int profileIdx = tag - zoneIdx * 100;
@@ -421,6 +425,7 @@ namespace cc300
 
 		private void GMode_Click(object sender, RoutedEventArgs e)
 		{
+			if (ActiveCC200 >= CC300.dat.cc200.Count) return;
 			int profileIdx = (int)((Button)sender).Tag;
 			for (int i = 0; i < 32; i++)
 			{
@@ -546,6 +551,7 @@ namespace cc300
 
 		private void ScheduleEdit_Click(object sender, RoutedEventArgs e)
 		{
+			if (ActiveCC200 >= CC300.dat.cc200.Count) return;
 			int zoneIdx = (int)((Button)sender).Tag;
 			cc300.Schedule.Edit page = new cc300.Schedule.Edit(ActiveCC200, zoneIdx, CC300.dat.sysEnv.dat.ActiveSeason);
 			page.EvScheduleEditPageClose += Win_EvScheduleEditPageClose;

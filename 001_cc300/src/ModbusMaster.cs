@@ -177,9 +177,9 @@ namespace cc300
                                     Dat[i] = rcvBuf[i];
                                 }
                                 intDat = new int[1];
-                                if (MasterRcvdEv != null)
+                                if (MasterRcvdEv != null && CRC.crc16_valid(Dat, true))
                                 {
-                                    intDat[0] = (rcvBuf[3] << 8) + rcvBuf[4];
+                                    intDat[0] = (rcvBuf[4] << 8) + rcvBuf[5];
                                     MasterRcvdEv?.Invoke((FCDef)FnCode, regAddr, intDat);
                                     RcvPending = false;
                                 }

@@ -75,6 +75,7 @@ namespace cc300.Setup
         {
             double w = this.Width;
             double h = this.Height;
+            foreach (cc300.CC200 cc200 in CC300.dat.cc200) cc200.modbusMasterRcvdEv -= Network_modbusMasterRcvdEv;
             CC300.Save();
             if (EvPropertiesPageClose != null)
             {
@@ -113,6 +114,7 @@ namespace cc300.Setup
 
             for (int i = 0; i < CC300.dat.cc200.Count; i++)
             {
+                CC300.dat.cc200[i].modbusMasterRcvdEv -= Network_modbusMasterRcvdEv;
                 CC300.dat.cc200[i].modbusMasterRcvdEv += Network_modbusMasterRcvdEv;
 
                 StackPanel stackPanel = new StackPanel();

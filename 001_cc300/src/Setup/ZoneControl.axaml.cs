@@ -177,6 +177,7 @@ public class ZoneControl : Window
             CC300.dat.cc200[ActiveCC200].zone.dat[i].IsWindowOpenEnabled = IsWindowOpenEnabled[i].IsChecked ?? false;
         }
 
+        CC300.dat.cc200[ActiveCC200].pingCompleteEv -= ZoneControl_pingCompleteEv;
         CC300.Save();
 
         if (EvPropertiesPageClose != null)

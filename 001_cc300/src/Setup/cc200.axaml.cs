@@ -115,7 +115,7 @@ namespace cc300.Setup
             }
             else if (smUpload == SMUpload.Labels)
             {
-                if (ZnIdx < CC300.dat.cc200[cc200Idx].env.dat.MaxZones)
+                if (ZnIdx + 1 < CC300.dat.cc200[cc200Idx].env.dat.MaxZones)
                 {
                     ZnIdx++;
                     CC300.dat.cc200[cc200Idx].UploadZoneLabel(ZnIdx);
@@ -162,6 +162,8 @@ namespace cc300.Setup
 
             }
 
+            CC300.dat.cc200[cc200Idx].modbusMasterRcvdEv -= CC200_modbusMasterRcvdEv;
+            CC300.dat.cc200[cc200Idx].pingCompleteEv -= CC200_pingCompleteEv;
             CC300.Save();
 
             if (EvCC200PageClose != null)
