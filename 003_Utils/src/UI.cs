@@ -54,7 +54,7 @@ namespace Utils
             Button Ctrl = new Button();
             List<string> s = new List<string>();
             s.Add("IBase");
-            if (gridType != GridType.CC300) s.Add("ISetup");
+            if (gridType == GridType.CC300) s.Add("ISetup");
             else if (gridType == GridType.User)
                 s.Add("IUser");
             else
@@ -345,7 +345,7 @@ namespace Utils
             int i = idx - min;
             if (i < item.Count)
             {
-                Ctrl.SelectedIndex = idx;
+                Ctrl.SelectedIndex = i;
             }
             else
             {
@@ -447,7 +447,7 @@ namespace Utils
             if (bitmap == null) return null;
             System.Drawing.Bitmap source = new System.Drawing.Bitmap(bitmap);
             System.Drawing.Imaging.BitmapData data = source.LockBits(new System.Drawing.Rectangle(0, 0, source.Width, source.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-            Bitmap result = new Avalonia.Media.Imaging.Bitmap(Avalonia.Platform.PixelFormat.Bgra8888, AlphaFormat.Premul, data.Scan0, new Avalonia.PixelSize(data.Width, data.Height), new Avalonia.Vector(96, 96), data.Stride);
+            Bitmap result = new Avalonia.Media.Imaging.Bitmap(Avalonia.Platform.PixelFormat.Bgra8888, AlphaFormat.Unpremul, data.Scan0, new Avalonia.PixelSize(data.Width, data.Height), new Avalonia.Vector(96, 96), data.Stride);
             source.UnlockBits(data);
             source.Dispose();
             return result;
@@ -526,7 +526,10 @@ namespace Utils
             Avalonia.Controls.Image ctrl = new Avalonia.Controls.Image();
             ctrl.VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center;
             ctrl.Source = AssetSource(Source);
-            ctrl.Height = Height;
+            if (Height != 0)
+            {
+                ctrl.Height = Height;
+            }
             if (Width != 0)
             {
                 ctrl.Width = Width;
@@ -1043,7 +1046,7 @@ namespace Utils
                     BaseGrid.ColumnDefinitions.Insert(0, new ColumnDefinition(new GridLength(5)));
                     for (int i = 0; i < 46; i++)
                     {
-                        BaseGrid.ColumnDefinitions.Insert(i, new ColumnDefinition(new GridLength(22)));
+                        BaseGrid.ColumnDefinitions.Insert(i + 1, new ColumnDefinition(new GridLength(22)));
                     }
 
                     BaseGrid.ColumnDefinitions.Insert(47, new ColumnDefinition(new GridLength(7)));
@@ -1720,6 +1723,8 @@ namespace Utils
                         str.Add(PreText + (i + Min).ToString() + PostText);
                     }
                     Items = str;
+                    _Max = Max;
+                    _Min = Min;
                     if (Idx < Min)
                     {
                         this.SelectedIndex = Min;
@@ -1728,8 +1733,6 @@ namespace Utils
                     {
                         this.SelectedIndex = Idx;
                     }
-                    _Max = Max;
-                    _Min = Min;
                 }
             }
             public void ItemsBuildCtrl2(int Max, int Min = 0, string PreText = "", string PostText = "", int Idx = 0)
@@ -1741,7 +1744,9 @@ namespace Utils
                     {
                         str.Add(PreText + (i + Min).ToString() + PostText);
                     }
-                    Items = str;
+                    Items2 = str;
+                    _Max2 = Max;
+                    _Min2 = Min;
                     if (Idx < Min)
                     {
                         this.SelectedIndex2 = Min;
@@ -1750,8 +1755,6 @@ namespace Utils
                     {
                         this.SelectedIndex2 = Idx;
                     }
-                    _Max2 = Max;
-                    _Min2 = Min;
                 }
             }
         }
@@ -1851,15 +1854,15 @@ namespace Utils
 
 
                 int Width = 1400;
-                int cols = Width / colWidth;                
                 int Height = 1000;
-                int rows = Height / rowHeight;
 
                 if (sheetType != SheetType.Sheet)
                 {
                     Width = 1024;
                     Height = 600;
                 }
+                int cols = Width / colWidth;
+                int rows = Height / rowHeight;
 
                 _grid = new Grid();
                 for (int i = 0; i < rows; i++)
