@@ -70,6 +70,14 @@ namespace cc300.Tests
             Assert.True(Out());
             Assert.Equal(1 | 1 << 13, Relay.RelayState[0, 0].OutputCtrlMask);
 
+            Slot(3, 0, Relay.RelayTypeDef.Zone, (int)Relay.RelayTypeZoneDef.Ch2, 0, 6);
+            Core.Zone.ZonePf[6].zSPCh1 = true;
+            Relay.Exec(At);
+            Assert.False(Out(3));
+            Core.Zone.ZonePf[6].zSPCh2 = true;
+            Relay.Exec(At);
+            Assert.True(Out(3));
+
             Slot(0, 14, Relay.RelayTypeDef.System, (int)Relay.RelayTypeSystemDef.SysCl);
             Core.Env.IsSysCooling = true;
             Relay.Exec(At);

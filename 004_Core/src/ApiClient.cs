@@ -285,10 +285,10 @@ namespace Core
                             // Drops the last two characters before parsing as an integer. For
                             // example, "85.3" becomes "85" and gives 85.
                             Payload.Humidity = Int32.Parse(Payload.HumidityStr.Substring(0,Payload.HumidityStr.Length-2));
-                            // Drops the last character, parses the rest as a double and rounds
-                            // with Math.Round's default to-even rule. So 12.5 gives 12 and 13.5
-                            // gives 14.
-                            double t = Double.Parse(Payload.TemperatureStr.Substring(0,Payload.TemperatureStr.Length-1));
+                            // Parses the whole reading as a double, whatever the machine's culture,
+                            // and rounds with Math.Round's default to-even rule. So 12.5 gives 12
+                            // and 13.5 gives 14.
+                            double t = Double.Parse(Payload.TemperatureStr, System.Globalization.CultureInfo.InvariantCulture);
                             Payload.Temperature = (int)Math.Round(t);
 
                             // With Ref 20 and Diff 4, the band is 16 to 24. A temperature of 27

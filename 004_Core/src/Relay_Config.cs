@@ -575,7 +575,7 @@ namespace Core
 									if(Zone.ZonePf[mz].zSPCh1 == true)res = true;
 								break;
 								case RelayTypeZoneDef.Ch2:
-									if(Zone.ZonePf[mz].zSPCh1 == true)res = true;
+									if(Zone.ZonePf[mz].zSPCh2 == true)res = true;
 								break;
 
 								case RelayTypeZoneDef.Diff:

@@ -21,6 +21,7 @@ namespace Core
             public bool zSch;
             public bool zRH;
             public bool zSPCh1;
+            public bool zSPCh2;
             public bool zDiff;
             public int SrcZnIORef;
             public Lannevio.Zone.Type Type;
