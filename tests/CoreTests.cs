@@ -218,7 +218,7 @@ namespace cc300.Tests
         public void RhDewPt_StrictComparisonAndAnInvalidReadingDropsTheFlag()
         {
             NewModules();
-            Core.Zone.ZonePf[2] = new Core.Zone.ZonePfDef { IsEnableCrtlRh = true, IsRhValid = true, RhSP = 60, Rh = 61 };
+            Core.Zone.ZonePf[2] = new Core.Zone.ZonePfDef { IsEnableCtrlRh = true, IsRhValid = true, RhSP = 60, Rh = 61 };
             RhDewPt.Exec(At);
             Assert.False(Core.Zone.ZonePf[2].zRH);
             RhDewPt.module.IsProductEnabled = true;

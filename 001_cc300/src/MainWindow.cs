@@ -534,7 +534,7 @@ namespace cc300
 					if (CC300.dat.cc200[ActiveCC200] != null)
 					{
 						ZoneControl page = new ZoneControl(ActiveCC200);
-						page.EvPropertiesPageClose += Win_EvardOutWindowOpen;
+						page.EvPropertiesPageClose += ZoneControlPageClose;
 						isLocked = true; 
 					}
 				}
@@ -544,7 +544,7 @@ namespace cc300
 			}
 		}
 
-		private void Win_EvardOutWindowOpen()
+		private void ZoneControlPageClose()
 		{
 			isLocked = false;
 		}

@@ -109,7 +109,7 @@ namespace cc300
                                      bool _IsEnabled = true,
                                      int _SP = 0,
                                      string _labelSP = "",
-                                     bool _Istimer = false,
+                                     bool _IsTimer = false,
                                      int _TMins = 20,
                                      string _labelTMins = "",
                                      string _description = "",
@@ -137,7 +137,7 @@ namespace cc300
                 }
 
                 labelSP = _labelSP;
-                Istimer = _Istimer;
+                IsTimer = _IsTimer;
                 TMins = _TMins;
                 labelTMins = _labelTMins;
                 description = _description;
@@ -154,7 +154,7 @@ namespace cc300
             public Int32     SP_OFF;
             public Int32     SB;
             public string    labelSP;
-            public Boolean   Istimer;
+            public Boolean   IsTimer;
             public Int32     TMins;
             public string    labelTMins;
             public string       description;

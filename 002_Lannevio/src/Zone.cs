@@ -35,7 +35,7 @@ namespace Lannevio
 
         static int maxType = 0;
         static int maxSrcTypes = 0;
-        public static int MaxTYpe
+        public static int MaxType
         {
             get
             {

@@ -1320,7 +1320,7 @@ namespace Utils
                 string Header = "",
                 int HeaderWidth = 220,
                 List<string> dataList2 = null, int Idx2 = 0, int Tag2 = 0,
-                bool IsVertialOrientation = true,
+                bool IsVerticalOrientation = true,
                 bool IsVisible = true,
                 int Fontsize = 16)
             {
@@ -1446,7 +1446,7 @@ namespace Utils
                     Grid.SetColumn(stackPanel, col);
                     Grid.SetRowSpan(stackPanel, 20);
                     Grid.SetColumnSpan(stackPanel, 30);
-                    if (IsVertialOrientation)
+                    if (IsVerticalOrientation)
                     {
                         stackPanel.Orientation = Avalonia.Layout.Orientation.Vertical;
                     }

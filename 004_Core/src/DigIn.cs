@@ -198,7 +198,7 @@ namespace Core
         /// <summary>
         /// Gives one 1-based label per input, "Inp #1" to "Inp #8".
         /// </summary>
-        public static List<string> ListDigialInput()
+        public static List<string> ListDigitalInput()
         {
             List<string> items = new List<string>();
             for (int i = 0; i < MaxInput; i++)

@@ -58,7 +58,7 @@ namespace Core
 
                 if (module.IsProductEnabled)
                 {
-                    if (Zone.ZonePf[z].IsEnableCrtlRh && Zone.ZonePf[z].IsRhValid)
+                    if (Zone.ZonePf[z].IsEnableCtrlRh && Zone.ZonePf[z].IsRhValid)
                     {
                         // The comparison is strict. With RhSP 60, Rh 60 leaves zRH false and Rh 61
                         // sets it.

@@ -25,7 +25,7 @@ namespace Core
             public bool zDiff;
             public int SrcZnIORef;
             public Lannevio.Zone.Type Type;
-            public bool IsEnableCrtlRh;
+            public bool IsEnableCtrlRh;
             public bool IsRhValid;
             public int Rh;
             public int RhSP;

@@ -18,7 +18,7 @@ namespace cc300.Setup
     {
         public event PageClose EvEnvPageClose;
         private CheckBox[] CheckBoxIsEnabled;
-        private Image[] ModeButonImg;
+        private Image[] ModeButtonImg;
         private TextBlock[] LabelSP, Description, LabelTMin;
         private ComboBox[] SP, TMin;
 
@@ -56,7 +56,7 @@ namespace cc300.Setup
             int width = 3;
 
             CheckBoxIsEnabled = new CheckBox[Zone.MaxMode];
-            ModeButonImg = new Image[Zone.MaxMode]; ;
+            ModeButtonImg = new Image[Zone.MaxMode]; ;
             LabelSP = new TextBlock[Zone.MaxMode];
             SP = new ComboBox[Zone.MaxMode];
 
@@ -82,8 +82,8 @@ namespace cc300.Setup
                     CC300.dat.sysEnv.dat.zoneModeProfiles[i].IsEnabled);
                 CheckBoxIsEnabled[i].IsEnabled = (i == 0) ? false:true;
 
-                ModeButonImg[i] = UI.Image(x2, Irow, 2, 2, baseGrid, UI.AssetSource(CC300.dat.sysEnv.dat.zoneModeProfiles[i].ImageSrc), Stretch.None);                
-                ModeButonImg[i].IsVisible = CC300.dat.sysEnv.dat.zoneModeProfiles[i].IsMode;
+                ModeButtonImg[i] = UI.Image(x2, Irow, 2, 2, baseGrid, UI.AssetSource(CC300.dat.sysEnv.dat.zoneModeProfiles[i].ImageSrc), Stretch.None);                
+                ModeButtonImg[i].IsVisible = CC300.dat.sysEnv.dat.zoneModeProfiles[i].IsMode;
                 
                 LabelSP[i] = UI.TextBlock(x2, row2, baseGrid, new[] { "IBase", "ISetup", "IStd" }, CC300.dat.sysEnv.dat.zoneModeProfiles[i].labelSP);
                 SP[i] = UI.ComboBoxNum(x2, SBrow, baseGrid, 0, CC300.dat.sysEnv.dat.MaxSP, true, UI.GridType.Form, UI.CtrlWidth.SpinBox, CC300.dat.sysEnv.dat.zoneModeProfiles[i].SP);
@@ -99,10 +99,10 @@ namespace cc300.Setup
                 }
 
                 LabelTMin[i] = UI.TextBlock(x2, TMinRow, baseGrid, new[] { "IBase", "ISetup", "IStd" }, CC300.dat.sysEnv.dat.zoneModeProfiles[i].labelTMins);
-                LabelTMin[i].IsVisible = CC300.dat.sysEnv.dat.zoneModeProfiles[i].Istimer;
+                LabelTMin[i].IsVisible = CC300.dat.sysEnv.dat.zoneModeProfiles[i].IsTimer;
 
                 TMin[i] = UI.ComboBoxNum(x2, IOrow, baseGrid, 0, CC300.dat.sysEnv.dat.MaxSP, false, UI.GridType.Form, UI.CtrlWidth.SpinBox, CC300.dat.sysEnv.dat.zoneModeProfiles[i].TMins);
-                TMin[i].IsVisible = CC300.dat.sysEnv.dat.zoneModeProfiles[i].Istimer;
+                TMin[i].IsVisible = CC300.dat.sysEnv.dat.zoneModeProfiles[i].IsTimer;
 
                 Description[i] = UI.TextBlock(x2, Commentrow, baseGrid, new[] { "IBase", "ISetup", "IStd" }, CC300.dat.sysEnv.dat.zoneModeProfiles[i].description);
 

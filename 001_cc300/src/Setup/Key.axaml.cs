@@ -16,7 +16,7 @@ namespace cc300.Setup
         public event PropertiesPageClose EvPropertiesPageClose;
         public delegate void PropertiesPageClose();
         private CheckBox CheckBoxKey;
-        private TextBox TestBoxKey, TestBoxNewKey;
+        private TextBox TextBoxKey, TextBoxNewKey;
         private TextBlock TextBlockSave;
 
 
@@ -38,9 +38,9 @@ namespace cc300.Setup
             int x = 6, x2 =x;
             int width = 3;
             UI.TextBlock(x2 = x2 + width, row2, baseGrid, new[] { "IBase", "ISetup", "IHdr" }, "Password");
-            TestBoxKey = UI.TextBox(x2, row3, baseGrid, new[] { "IBase", "ISetup", "IStd" }, "");
+            TextBoxKey = UI.TextBox(x2, row3, baseGrid, new[] { "IBase", "ISetup", "IStd" }, "");
             UI.TextBlock(x2 = x2 + width, row2, baseGrid, new[] { "IBase", "ISetup", "IHdr" }, "New Password");
-            TestBoxNewKey = UI.TextBox(x2, row3, baseGrid, new[] { "IBase", "ISetup", "IStd" }, "");
+            TextBoxNewKey = UI.TextBox(x2, row3, baseGrid, new[] { "IBase", "ISetup", "IStd" }, "");
             CheckBoxKey = UI.CheckBox(x2 = x2 + row2, row2, baseGrid, UI.GridType.Form, "Enable Key", 0, 0, 0, null,
                 CC300.dat.sysEnv.dat.IsKeyEnabled);
 
@@ -56,9 +56,9 @@ namespace cc300.Setup
         }
         private void Save_Click(object sender, RoutedEventArgs e)
         {
-            if (TestBoxKey.Text != CC300.dat.sysEnv.dat.Key)
+            if (TextBoxKey.Text != CC300.dat.sysEnv.dat.Key)
             {
-                if (TestBoxKey.Text != "<MASTER_PASSWORD>")
+                if (TextBoxKey.Text != "<MASTER_PASSWORD>")
                 {
                     TextBlockSave.Text = "Invalid Password";
                     return;
@@ -67,20 +67,20 @@ namespace cc300.Setup
 
             CC300.dat.sysEnv.dat.IsKeyEnabled = CheckBoxKey.IsChecked.Value;
 
-            if (TestBoxNewKey.Text.Length == 0)
+            if (TextBoxNewKey.Text.Length == 0)
             {
                 TextBlockSave.Text = "'Enable Key' Saved.";
                 CC300.Save();
                 return;
             }          
             {
-                if (TestBoxNewKey.Text.Length < 8)
+                if (TextBoxNewKey.Text.Length < 8)
                 {
                     TextBlockSave.Text = "New Key must be at least 8 characters long.";
                 }
                 else
                 {
-                    CC300.dat.sysEnv.dat.Key = TestBoxNewKey.Text;
+                    CC300.dat.sysEnv.dat.Key = TextBoxNewKey.Text;
                     TextBlockSave.Text = "New Password and 'Enable Key' Saved.";
                     CC300.Save();
 

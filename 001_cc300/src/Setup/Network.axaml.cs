@@ -20,12 +20,12 @@ namespace cc300.Setup
         {
             public bool IsPortAssigned;
             public bool IsPortInUse;
-            public int pAssinedIdx;
+            public int pAssignedIdx;
             public ValidPort()
             {
                 IsPortAssigned = false;
                 IsPortInUse = false;
-                pAssinedIdx = 0;
+                pAssignedIdx = 0;
             }
         }
 
@@ -48,12 +48,12 @@ namespace cc300.Setup
 
 
 
-            Button BtnSaveScale = Utils.UI.Button(rRow, pcol, grid_base, Utils.UI.GridType.Col, Utils.UI.CtrlWidth.SameAsRow, "New", 0, 140);
-            BtnSaveScale.Click += NewCC200_Click;
+            Button BtnNew = Utils.UI.Button(rRow, pcol, grid_base, Utils.UI.GridType.Col, Utils.UI.CtrlWidth.SameAsRow, "New", 0, 140);
+            BtnNew.Click += NewCC200_Click;
             pcol = pcol + 6;
-            Image vlSeperation0 = Utils.UI.Image(rRow, pcol - 1, 30, 1, grid_base, Utils.UI.AssetSource("VerticalLineSetup.png"));
-            vlSeperation0.VerticalAlignment = VerticalAlignment.Top;
-            vlSeperation0.HorizontalAlignment = HorizontalAlignment.Left;
+            Image vlSeparation = Utils.UI.Image(rRow, pcol - 1, 30, 1, grid_base, Utils.UI.AssetSource("VerticalLineSetup.png"));
+            vlSeparation.VerticalAlignment = VerticalAlignment.Top;
+            vlSeparation.HorizontalAlignment = HorizontalAlignment.Left;
 
             //Container CC200
             SP_Ports = new StackPanel();
@@ -241,7 +241,7 @@ namespace cc300.Setup
             }
             else if (pv.IsPortInUse)
             {
-                status.Text = CC300.dat.cc200[idx].env.dat.port + "is already assigned to " + CC300.dat.cc200[pv.pAssinedIdx].env.dat.name;
+                status.Text = CC300.dat.cc200[idx].env.dat.port + "is already assigned to " + CC300.dat.cc200[pv.pAssignedIdx].env.dat.name;
             }
             else
             {
@@ -281,7 +281,7 @@ namespace cc300.Setup
             }
             else if (pv.IsPortInUse)
             {
-                status.Text = CC300.dat.cc200[idx].env.dat.port + "is already assigned to " + CC300.dat.cc200[pv.pAssinedIdx].env.dat.name;
+                status.Text = CC300.dat.cc200[idx].env.dat.port + "is already assigned to " + CC300.dat.cc200[pv.pAssignedIdx].env.dat.name;
             }
             else if (CC300.dat.cc200[idx].env.dat.name.Length == 0)
             {
@@ -320,7 +320,7 @@ namespace cc300.Setup
                         if (CC300.dat.cc200[idx].env.dat.port == CC300.dat.cc200[i].env.dat.port)
                         {
                             valid.IsPortInUse = true;
-                            valid.pAssinedIdx = i;
+                            valid.pAssignedIdx = i;
                         }
                     }
                 }

@@ -17,7 +17,7 @@ public class ZoneControl : Window
     ComboBox[] CardOutPort;
     CheckBox[] IsCardOutEnabled;
     ComboBox[] WindowOpenIO;
-    ComboBox[] WindosOpenPort;
+    ComboBox[] WindowOpenPort;
     CheckBox[] IsWindowOpenEnabled;
     int ActiveCC200;
     public ZoneControl() // this is just for the designer 
@@ -51,27 +51,27 @@ public class ZoneControl : Window
         yRow = yRow + 13;
         TextBlock Header_ZoneType = Utils.UI.TextBlock(xOffset, yRow, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "Type");
         yRow = yRow + 3;
-        TextBlock Header_lblBaud2 = Utils.UI.TextBlock(xOffset, yRow, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "Card Out");
-        TextBlock Header_IO1 = Utils.UI.TextBlock(xOffset + 1, yRow, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "IO");
-        TextBlock Header_Port1 = Utils.UI.TextBlock(xOffset + 1, yRow = yRow + xyStep, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "Port");
-        TextBlock Header_IO1En = Utils.UI.TextBlock(xOffset + 1, yRow = yRow + xyStep, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "En");
+        TextBlock Header_CardOut = Utils.UI.TextBlock(xOffset, yRow, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "Card Out");
+        TextBlock Header_CardOutIO = Utils.UI.TextBlock(xOffset + 1, yRow, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "IO");
+        TextBlock Header_CardOutPort = Utils.UI.TextBlock(xOffset + 1, yRow = yRow + xyStep, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "Port");
+        TextBlock Header_CardOutEn = Utils.UI.TextBlock(xOffset + 1, yRow = yRow + xyStep, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "En");
 
         yRow = yRow + 3;
-        TextBlock Header_lblBaud1 = Utils.UI.TextBlock(xOffset, yRow, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "Window Open");
-        TextBlock Header_IO = Utils.UI.TextBlock(xOffset + 1, yRow, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "IO");
-        TextBlock Header_Port = Utils.UI.TextBlock(xOffset + 1, yRow = yRow + xyStep, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "Port");
-        TextBlock Header_IOEn = Utils.UI.TextBlock(xOffset + 1, yRow = yRow + xyStep, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "En");
+        TextBlock Header_WindowOpen = Utils.UI.TextBlock(xOffset, yRow, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "Window Open");
+        TextBlock Header_WindowOpenIO = Utils.UI.TextBlock(xOffset + 1, yRow, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "IO");
+        TextBlock Header_WindowOpenPort = Utils.UI.TextBlock(xOffset + 1, yRow = yRow + xyStep, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "Port");
+        TextBlock Header_WindowOpenEn = Utils.UI.TextBlock(xOffset + 1, yRow = yRow + xyStep, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "En");
 
         yRow = yRow + 5;
         xOffset = xOffset + 3;//move the info to the right
 
-        TextBlock lblCoilMB300 = Utils.UI.TextBlock(xOffset, yRow, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "Card In/Out");
-        TextBlock lblCoilMB300Info = Utils.UI.TextBlock(xOffset = xOffset + 2, yRow, baseGrid, Utils.UI.GridType.DetailsPage, Utils.UI.TxtType.TextWrap,
+        TextBlock lblCardInOut = Utils.UI.TextBlock(xOffset, yRow, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "Card In/Out");
+        TextBlock lblCardInOutInfo = Utils.UI.TextBlock(xOffset = xOffset + 2, yRow, baseGrid, Utils.UI.GridType.DetailsPage, Utils.UI.TxtType.TextWrap,
 "When the Digital Input is OPEN the Card is OUT. The set-point follow the programmed Card out set-point set in the environment.  " +
 "When the Digital Input is CLOSED the Card is IN. The Set-point follows the schedule.", 8, 30, 380);
         xOffset = xOffset + 8;
-        TextBlock lblImpliedBits = Utils.UI.TextBlock(xOffset, yRow, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "Window Open/Closed");
-        TextBlock lblImpliedBitsInfo = Utils.UI.TextBlock(xOffset = xOffset + 2, yRow, baseGrid, Utils.UI.GridType.DetailsPage, Utils.UI.TxtType.TextWrap,
+        TextBlock lblWindowOpenClosed = Utils.UI.TextBlock(xOffset, yRow, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "Window Open/Closed");
+        TextBlock lblWindowOpenClosedInfo = Utils.UI.TextBlock(xOffset = xOffset + 2, yRow, baseGrid, Utils.UI.GridType.DetailsPage, Utils.UI.TxtType.TextWrap,
 "When the Digital Input is OPEN the Window is Open. The set-point follow the programmed Window Open set-point set in the environment. " +
 "When the Digital Input is CLOSED the Window is Closed. The set-point follows the schedule set-point. Window Open taked precedence over all other states. The set-point follows the programmed Window Open Set-point set in the environment.", 14, 30, 380);
 
@@ -88,7 +88,7 @@ public class ZoneControl : Window
         CardOutPort = new ComboBox[32];
         IsCardOutEnabled = new CheckBox[32];
         WindowOpenIO = new ComboBox[32];
-        WindosOpenPort = new ComboBox[32];
+        WindowOpenPort = new ComboBox[32];
         IsWindowOpenEnabled = new CheckBox[32];
         xOffset = 6;//where the first item starts (0-based)
         for (int i = 0; i < 32; i++)
@@ -99,17 +99,17 @@ public class ZoneControl : Window
                 CC300.dat.cc200[ActiveCC200].zone.dat[i].name,0,26);
             ZnType[i] = Utils.UI.TextBlock(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_ZoneType), baseGrid, new string[] { "ISetup", "IBase", "IStd" },
                 CC300.dat.cc200[ActiveCC200].zone.dat[i].type.ToString());
-            CardOutIO[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_IO1), baseGrid, Utils.UI.ListIdx(8, true, "I/O #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
+            CardOutIO[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_CardOutIO), baseGrid, Utils.UI.ListIdx(8, true, "I/O #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
                 , CC300.dat.cc200[ActiveCC200].zone.dat[i].IOCardIn);
-            CardOutPort[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_Port1), baseGrid, Utils.UI.ListIdx(8, true, "P #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
+            CardOutPort[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_CardOutPort), baseGrid, Utils.UI.ListIdx(8, true, "P #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
                 , CC300.dat.cc200[ActiveCC200].zone.dat[i].PortCardIn);
-            IsCardOutEnabled[i] = Utils.UI.CheckBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_IO1En), baseGrid, Utils.UI.GridType.DetailsPage, " ",
+            IsCardOutEnabled[i] = Utils.UI.CheckBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_CardOutEn), baseGrid, Utils.UI.GridType.DetailsPage, " ",
                 IsChecked: CC300.dat.cc200[ActiveCC200].zone.dat[i].IsCardOutEnabled);
-            WindowOpenIO[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_IO), baseGrid, Utils.UI.ListIdx(8, true, "I/O #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
+            WindowOpenIO[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_WindowOpenIO), baseGrid, Utils.UI.ListIdx(8, true, "I/O #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
                 , CC300.dat.cc200[ActiveCC200].zone.dat[i].IOWindowOpen);
-            WindosOpenPort[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_Port), baseGrid, Utils.UI.ListIdx(8, true, "P #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
+            WindowOpenPort[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_WindowOpenPort), baseGrid, Utils.UI.ListIdx(8, true, "P #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
                 , CC300.dat.cc200[ActiveCC200].zone.dat[i].PortWindowOpen);
-            IsWindowOpenEnabled[i] = Utils.UI.CheckBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_IOEn), baseGrid, Utils.UI.GridType.DetailsPage, " ",
+            IsWindowOpenEnabled[i] = Utils.UI.CheckBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_WindowOpenEn), baseGrid, Utils.UI.GridType.DetailsPage, " ",
                 IsChecked: CC300.dat.cc200[ActiveCC200].zone.dat[i].IsWindowOpenEnabled);
         }
         RefreshPage();
@@ -130,7 +130,7 @@ public class ZoneControl : Window
                 CardOutPort[i].IsVisible = true;
                 IsCardOutEnabled[i].IsVisible = true;
                 WindowOpenIO[i].IsVisible = true;
-                WindosOpenPort[i].IsVisible = true;
+                WindowOpenPort[i].IsVisible = true;
                 IsWindowOpenEnabled[i].IsVisible = true;
             }
             else
@@ -142,7 +142,7 @@ public class ZoneControl : Window
                 CardOutPort[i].IsVisible = false;
                 IsCardOutEnabled[i].IsVisible = false;
                 WindowOpenIO[i].IsVisible = false;
-                WindosOpenPort[i].IsVisible = false;
+                WindowOpenPort[i].IsVisible = false;
                 IsWindowOpenEnabled[i].IsVisible = false;
             }
         }
@@ -173,7 +173,7 @@ public class ZoneControl : Window
             CC300.dat.cc200[ActiveCC200].zone.dat[i].PortCardIn = CardOutPort[i].SelectedIndex;
             CC300.dat.cc200[ActiveCC200].zone.dat[i].IsCardOutEnabled = IsCardOutEnabled[i].IsChecked??false;
             CC300.dat.cc200[ActiveCC200].zone.dat[i].IOWindowOpen = WindowOpenIO[i].SelectedIndex;
-            CC300.dat.cc200[ActiveCC200].zone.dat[i].PortWindowOpen = WindosOpenPort[i].SelectedIndex;
+            CC300.dat.cc200[ActiveCC200].zone.dat[i].PortWindowOpen = WindowOpenPort[i].SelectedIndex;
             CC300.dat.cc200[ActiveCC200].zone.dat[i].IsWindowOpenEnabled = IsWindowOpenEnabled[i].IsChecked ?? false;
         }
 

@@ -40,8 +40,8 @@ namespace cc300.Setup
             CC300.dat.cc200[CC200Idx].modbusMasterRcvdEv += CC200_modbusMasterRcvdEv;
             CC300.dat.cc200[CC200Idx].pingCompleteEv += CC200_pingCompleteEv;
 
-            Button buttonSave = UI.Button(2, 6, baseGrid, new[] { "IBase", "ISetup", "IStd" }, "Upload");
-            buttonSave.Click += Upload_Click;
+            Button buttonUpload = UI.Button(2, 6, baseGrid, new[] { "IBase", "ISetup", "IStd" }, "Upload");
+            buttonUpload.Click += Upload_Click;
 
             int y1 = 6;
             int y2 = y1 + 3;
@@ -68,7 +68,7 @@ namespace cc300.Setup
                 x = x + width;
             }
 
-            this.Closing += Env_Closing;
+            this.Closing += CC200_Closing;
 
             Refresh();
             this.Show();
@@ -152,7 +152,7 @@ namespace cc300.Setup
 
             return;
         }
-        void Env_Closing(object sender, CancelEventArgs e)
+        void CC200_Closing(object sender, CancelEventArgs e)
         {
             double Width = this.Width, Height = this.Height;
             for (int i = 0; i < 32; i++)
