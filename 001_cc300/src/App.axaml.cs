@@ -31,7 +31,7 @@ namespace cc300
                 Counter = 0
             };
             // timerCallback---
-            HeartBeat = new System.Threading.Timer(new TimerCallback(TimerTask), ts, 0, 1000);
+            HeartBeat = new System.Threading.Timer(TimerTask, ts, 0, 1000);
 
 
         }

@@ -227,7 +227,7 @@ namespace cc300
         Reg reg = Reg.T;
         public async void Ping()
         {
-            await modbusMaster.XmitFC03(1, 1, (Addr)(int)Addr.MaxZones);
+            await modbusMaster.XmitFC03(1, 1, Addr.MaxZones);
         }
 
         public void Upload()
@@ -238,17 +238,17 @@ namespace cc300
 
         public async void UploadZoneNumber()
         {
-            await modbusMaster.XmitFC03(1, 1, (Addr)(int)Addr.MaxZones);
+            await modbusMaster.XmitFC03(1, 1, Addr.MaxZones);
         }
 
         public async void UploadZoneLabel(int ZnIdx)
         {
-            await modbusMaster.XmitFC03(1, 1, (Addr)(int)Addr.Name + ZnIdx);
+            await modbusMaster.XmitFC03(1, 1, Addr.Name + ZnIdx);
         }
 
         public async void UploadZoneTypes()
         {
-            await modbusMaster.XmitFC03(1, env.dat.MaxZones, (Addr)(int)Addr.Type);
+            await modbusMaster.XmitFC03(1, env.dat.MaxZones, Addr.Type);
         }
 
 
@@ -354,12 +354,12 @@ namespace cc300
             {
                 if (reg == Reg.MaxZones)
                 {
-                    await modbusMaster.XmitFC03(1, env.dat.MaxZones, (Addr)(int)Addr.MaxZones);
+                    await modbusMaster.XmitFC03(1, env.dat.MaxZones, Addr.MaxZones);
                     reg = Reg.Type;
                 }
                 else if (reg == Reg.Type)
                 {
-                    await modbusMaster.XmitFC03(1, env.dat.MaxZones, (Addr)(int)Addr.Type);
+                    await modbusMaster.XmitFC03(1, env.dat.MaxZones, Addr.Type);
                     reg = Reg.tState;
                     IsUpload = false;
                 }
@@ -368,27 +368,27 @@ namespace cc300
             {
                 if (reg == Reg.tState)
                 {
-                    await modbusMaster.XmitFC03(1, env.dat.MaxZones, (Addr)(int)Addr.tState);
+                    await modbusMaster.XmitFC03(1, env.dat.MaxZones, Addr.tState);
                     reg = Reg.T;
                 }
                 else if (reg == Reg.T)
                 {
-                    await modbusMaster.XmitFC03(1, env.dat.MaxZones, (Addr)(int)Addr.T);
+                    await modbusMaster.XmitFC03(1, env.dat.MaxZones, Addr.T);
                     reg = Reg.SpPView;
                 }
                 else if (reg == Reg.SpPView)
                 {
-                    await modbusMaster.XmitFC03(1, env.dat.MaxZones, (Addr)(int)Addr.SensorSP);
+                    await modbusMaster.XmitFC03(1, env.dat.MaxZones, Addr.SensorSP);
                     reg = Reg.Mode;
                 }
                 else if (reg == Reg.Mode)
                 {
-                    await modbusMaster.XmitFC03(1, env.dat.MaxZones, (Addr)(int)Addr.Mode);
+                    await modbusMaster.XmitFC03(1, env.dat.MaxZones, Addr.Mode);
                     reg = Reg.SrcType;
                 }
                 else if (reg == Reg.SrcType)
                 {
-                    await modbusMaster.XmitFC03(1, env.dat.MaxZones, (Addr)(int)Addr.SrcType);
+                    await modbusMaster.XmitFC03(1, env.dat.MaxZones, Addr.SrcType);
                     reg = Reg.IsSensorLockoutLower;
                 }
                 else if (reg == Reg.IsSensorLockoutLower)
@@ -400,12 +400,12 @@ namespace cc300
                     {
                         if (zone.dat[ZnIdx].IsSensorLockout == true)
                         {
-                            ParmData |= (int)mask;
+                            ParmData |= mask;
                         }
                         mask <<= 1;
                     }
 
-                    await modbusMaster.XmitFC06(1, (Addr)(int)Addr.ForceSetPvMaskLower, ParmData);
+                    await modbusMaster.XmitFC06(1, Addr.ForceSetPvMaskLower, ParmData);
                     reg = Reg.IsSensorLockoutUpper;
                 }
                 else if (reg == Reg.IsSensorLockoutUpper)
@@ -417,16 +417,16 @@ namespace cc300
                     {
                         if (zone.dat[ZnIdx].IsSensorLockout == true)
                         {
-                            ParmData |= (int)mask;
+                            ParmData |= mask;
                         }
                         mask <<= 1;
                     }
-                    await modbusMaster.XmitFC06(1, (Addr)(int)Addr.ForceSetPvMaskUpper, ParmData);
+                    await modbusMaster.XmitFC06(1, Addr.ForceSetPvMaskUpper, ParmData);
                     reg = Reg.DIData;
                 }
                 else if (reg == Reg.DIData)
                 {
-                    await modbusMaster.XmitFC03(1, Lannevio.IO.MaxIO, (Addr)((int)Addr.DIData + 2));
+                    await modbusMaster.XmitFC03(1, Lannevio.IO.MaxIO, Addr.DIData + 2);
                     reg = Reg.Ht;
                 }
                 else if (reg == Reg.Ht)
@@ -442,12 +442,12 @@ namespace cc300
                     {
                         if (zone.dat[ZnIdx].IsHt == true)
                         {
-                            ParmData |= (int)Mask;
+                            ParmData |= Mask;
                         }
                         Mask <<= 1;
                     }
 
-                    await modbusMaster.XmitFC06(1, (Addr)(int)Addr.ZoneDemandMask, ParmData);
+                    await modbusMaster.XmitFC06(1, Addr.ZoneDemandMask, ParmData);
                     reg = Reg.tState;
                 }
             }

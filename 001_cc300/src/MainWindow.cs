@@ -93,8 +93,8 @@ namespace cc300
 			CC300.Init();
 			this.InitializeComponent();
 			base.Icon = Utils.UI.WinIcon();
-			base.Width = (double)CC300.dat.sysEnv.dat.MainPageWidth;
-			base.Height = (double)CC300.dat.sysEnv.dat.MainPageHeight;
+			base.Width = CC300.dat.sysEnv.dat.MainPageWidth;
+			base.Height = CC300.dat.sysEnv.dat.MainPageHeight;
 			base.MinHeight = 1000.0;
 			base.MinWidth = 1700.0;
 			SysEnv.CheckRegisteration();
@@ -305,7 +305,7 @@ namespace cc300
 				Schedule[zn].Height = 18.0;
 			}
 			MasterSchedule = Utils.UI.ComboBox(2, Grid.GetColumn(headerSchedule), BaseGrid, Utils.Enumeration.GetEnumList<ZoneSchedule.seasons>(), Utils.UI.GridType.Main, Utils.UI.CtrlWidth.Standard, (int)CC300.dat.sysEnv.dat.ActiveSeason, false, null, 0, 0);
-			MasterSchedule.SelectionChanged += new EventHandler<SelectionChangedEventArgs>(MasterSchedule_SelectionChanged);
+			MasterSchedule.SelectionChanged += MasterSchedule_SelectionChanged;
 			ButtonZoneControl = Utils.UI.Button(2, Grid.GetColumn(headerSchedule) + 12, BaseGrid, Utils.UI.GridType.Main, Utils.UI.CtrlWidth.Standard, "Zone Control", 0, 0, null);
 			ButtonZoneControl.Click += ButtonZoneControl_Click;
 			Label_ErrorMsg = Utils.UI.TextBlock(1, Grid.GetColumn(headerZn), BaseGrid, new string[3] { "IBase", "ISetup", "IErr" }, "", 2, 30, 0, 0, 16);
@@ -756,7 +756,7 @@ namespace cc300
 				button.Click += ViewCC200_Click;
 				button.DoubleTapped += ViewCC200_DoubleTapped;
 				button.Content = CC300.dat.cc200[i].env.dat.name;
-				button.Width = (double)SP_CC200ControlsWidth;
+				button.Width = SP_CC200ControlsWidth;
 				button.Height = 30.0;
 				button.HorizontalAlignment = HorizontalAlignment.Center;
 				button.Tag = i;

@@ -96,7 +96,7 @@ namespace cc300
 
                 if (rcvIdx > 2)
                 {
-                    FnCode = (int)rcvBuf[1];
+                    FnCode = rcvBuf[1];
 
                     if (FnCode == 0x03)
                     {
@@ -125,7 +125,7 @@ namespace cc300
 
                             if (FnCode == 0x03 || FnCode == 0x17)
                             {
-                                int ByteCnt = (int)rcvBuf[2];
+                                int ByteCnt = rcvBuf[2];
                                 if (ByteCnt >= 2)
                                 {
                                     // Valid Data Length
@@ -205,8 +205,8 @@ namespace cc300
             XmitBuf[1] = 0x03;
             XmitBuf[2] = (byte)(regAddr >> 8);
             XmitBuf[3] = (byte)(regAddr & 0x00ff);
-            XmitBuf[4] = (byte)(Points >> 8); ;
-            XmitBuf[5] = (byte)(Points & 0x00ff); ;
+            XmitBuf[4] = (byte)(Points >> 8);
+            XmitBuf[5] = (byte)(Points & 0x00ff);
             XmitBuf = CRC.AddCRC(XmitBuf);
             var err = await serialTransport.Xmit(XmitBuf);
             TxRxAttemptCnt++;
@@ -224,8 +224,8 @@ namespace cc300
             XmitBuf[1] = 0x06;
             XmitBuf[2] = (byte)(regAddr >> 8);
             XmitBuf[3] = (byte)(regAddr & 0x00ff);
-            XmitBuf[4] = (byte)(ParmData >> 8); ;
-            XmitBuf[5] = (byte)(ParmData & 0x00ff); ;
+            XmitBuf[4] = (byte)(ParmData >> 8);
+            XmitBuf[5] = (byte)(ParmData & 0x00ff);
             XmitBuf = CRC.AddCRC(XmitBuf);
             var err = await serialTransport.Xmit(XmitBuf);
             TxRxAttemptCnt++;

@@ -125,8 +125,8 @@ namespace cc300
 
                 if (mode == Zone.Modes.ScheduleH || mode == Zone.Modes.ScheduleHC)
                 {
-                    SP = (int)(_SP / 10000);
-                    SP_OFF = (int)((_SP - (SP * 10000)) / 100);
+                    SP = _SP / 10000;
+                    SP_OFF = (_SP - (SP * 10000)) / 100;
                     SB = _SP - (SP * 10000) - (SP_OFF * 100);
                 }
                 else
@@ -279,17 +279,17 @@ namespace cc300
                                                 "Set-point when pre-heating a room for a programmable number of minutes (T Mins)."));
                 zoneModeProfiles.Add(
                     new ZoneModeProfile(Zone.Modes.Unoccupied,        "Unoccupied",       
-                                        true, "IconSm_Unoccupied.png", true, (int)15, "SP",
+                                        true, "IconSm_Unoccupied.png", true, 15, "SP",
                                                 false, 20, "",
                                                 "Set-point when zone is unoccupied"));
                 zoneModeProfiles.Add(
                     new ZoneModeProfile(Zone.Modes.CardOut,           "Card Out",       
-                                        false, "IconSm_ScheduleH.png", true, (int)15, "SP",
+                                        false, "IconSm_ScheduleH.png", true, 15, "SP",
                                                 false, 20, "",
                                                 "Set-point when the Card is OUT (the room occupied but not in use).", true));
                 zoneModeProfiles.Add(
                     new ZoneModeProfile(Zone.Modes.WindowOpen,        "Window Open",       
-                                        false, "IconSm_ScheduleH.png", true, (int)0, "SP",
+                                        false, "IconSm_ScheduleH.png", true, 0, "SP",
                                                 false, 20, "",
                                                 "Set-point when the Window is OPEN.", false, true));
 

@@ -32,7 +32,6 @@ namespace Core
         /// </summary>
         public static bool IsInUse(int IOIdx)
         {
-            bool bret = false;
             for (int j = 0; j < 16; j++)
             {
                 for (int k = 0; k < 16; k++)
@@ -41,7 +40,7 @@ namespace Core
                         return (true);
                 }
             }
-            return (bret);
+            return (false);
         }
         public static List<string> ListIO()
         {

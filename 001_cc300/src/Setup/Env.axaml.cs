@@ -39,7 +39,7 @@ namespace cc300.Setup
 
 
             Grid baseGrid = this.FindControl<Grid>("BaseGrid");
-            UI.GridBuildRet gridBldRet = UI.GridBuild(baseGrid, "Environment", UI.GridType.Key, false, false, false, false, 0);
+            UI.GridBuild(baseGrid, "Environment", UI.GridType.Key, false, false, false, false, 0);
 
             int row = 2;
             int Irow = row + 8;
@@ -56,7 +56,7 @@ namespace cc300.Setup
             int width = 3;
 
             CheckBoxIsEnabled = new CheckBox[Zone.MaxMode];
-            ModeButtonImg = new Image[Zone.MaxMode]; ;
+            ModeButtonImg = new Image[Zone.MaxMode];
             LabelSP = new TextBlock[Zone.MaxMode];
             SP = new ComboBox[Zone.MaxMode];
 
@@ -80,7 +80,7 @@ namespace cc300.Setup
 
                 CheckBoxIsEnabled[i] = UI.CheckBox(x2, row, baseGrid, UI.GridType.Form, CC300.dat.sysEnv.dat.zoneModeProfiles[i].statelabel, 0, 0, 0, null,
                     CC300.dat.sysEnv.dat.zoneModeProfiles[i].IsEnabled);
-                CheckBoxIsEnabled[i].IsEnabled = (i == 0) ? false:true;
+                CheckBoxIsEnabled[i].IsEnabled = i != 0;
 
                 ModeButtonImg[i] = UI.Image(x2, Irow, 2, 2, baseGrid, UI.AssetSource(CC300.dat.sysEnv.dat.zoneModeProfiles[i].ImageSrc), Stretch.None);                
                 ModeButtonImg[i].IsVisible = CC300.dat.sysEnv.dat.zoneModeProfiles[i].IsMode;
@@ -119,7 +119,6 @@ namespace cc300.Setup
         }
         void Env_Closing(object sender, CancelEventArgs e)
         {
-            double Width =this.Width, Height = this.Height;
             for (int i=0; i<Zone.MaxMode;i++)
             {
                 CC300.dat.sysEnv.dat.zoneModeProfiles[i].IsEnabled = CheckBoxIsEnabled[i].IsChecked.Value;

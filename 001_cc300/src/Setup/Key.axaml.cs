@@ -30,7 +30,7 @@ namespace cc300.Setup
             MinWidth = 660;
 
             Grid baseGrid = this.FindControl<Grid>("BaseGrid");
-            UI.GridBuildRet gridBldRet = UI.GridBuild(baseGrid, "Modes", UI.GridType.Key, false, false, false, false, 0);
+            UI.GridBuild(baseGrid, "Modes", UI.GridType.Key, false, false, false, false, 0);
 
             
             int row2 = 6;
@@ -90,8 +90,6 @@ namespace cc300.Setup
         }
         void Properties_Closing(object sender, CancelEventArgs e)
         {
-            double Width = this.Width, Height = this.Height;
-
             if (EvPropertiesPageClose != null)
                 EvPropertiesPageClose();
 

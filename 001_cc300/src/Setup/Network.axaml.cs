@@ -41,7 +41,7 @@ namespace cc300.Setup
             MinWidth = 1450;
 
             Grid grid_base = this.FindControl<Grid>("BaseGrid");
-            Utils.UI.GridBuildRet retBase = Utils.UI.GridBuild(grid_base, "Properties", Utils.UI.GridType.Row, false, false, false, false, 0);
+            Utils.UI.GridBuild(grid_base, "Properties", Utils.UI.GridType.Row, false, false, false, false, 0);
             int rmax = 80;
             int rRow = 3;
             int pcol = 6;
@@ -73,8 +73,6 @@ namespace cc300.Setup
 
         private void Properties_Closing(object? sender, System.ComponentModel.CancelEventArgs e)
         {
-            double w = this.Width;
-            double h = this.Height;
             foreach (cc300.CC200 cc200 in CC300.dat.cc200) cc200.modbusMasterRcvdEv -= Network_modbusMasterRcvdEv;
             CC300.Save();
             if (EvPropertiesPageClose != null)

@@ -36,14 +36,12 @@ public class ZoneControl : Window
         Id = new TextBlock[32];
 
         Avalonia.Controls.Grid baseGrid = this.FindControl<Grid>("BaseGrid");
-        Utils.UI.GridBuildRet gridBuildRet = Utils.UI.GridBuild(baseGrid, "Card Out/ Window Open", Utils.UI.GridType.Details);
+        Utils.UI.GridBuild(baseGrid, "Card Out/ Window Open", Utils.UI.GridType.Details);
 
-        int xyStart = 4;//where the main group box starts (1-based)
         int xyStep = 6;
 
         Title = "Zone Control - " + CC300.dat.cc200[ActiveCC200].env.dat.name;
         int xOffset = 6;
-        int xStart = xOffset;
         int yRow = 3;
         xOffset = 3; yRow = 3;//where the first item starts (0-based)
         TextBlock Header_Id = Utils.UI.TextBlock(xOffset, yRow, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "Zn");
@@ -163,9 +161,6 @@ public class ZoneControl : Window
 
     private void Properties_Closing(object? sender, CancelEventArgs e)
     {
-        double width = Width;
-        double height = Height;
-
         for (int i = 0; i < 32; i++)
         {
             CC300.dat.cc200[ActiveCC200].zone.dat[i].name = ZnLabel[i].Text ?? "";

@@ -31,7 +31,7 @@ namespace cc300.Setup
             MinWidth = 580;
 
             Grid baseGrid = this.FindControl<Grid>("BaseGrid");
-            UI.GridBuildRet gridBldRet = UI.GridBuild(baseGrid, "Environment", UI.GridType.Key, false, false, false, false, 0);
+            UI.GridBuild(baseGrid, "Environment", UI.GridType.Key, false, false, false, false, 0);
 
             ZnId = new TextBlock[32];
             ZnLabel = new TextBox[32];
@@ -154,7 +154,6 @@ namespace cc300.Setup
         }
         void CC200_Closing(object sender, CancelEventArgs e)
         {
-            double Width = this.Width, Height = this.Height;
             for (int i = 0; i < 32; i++)
             {
                 CC300.dat.cc200[cc200Idx].zone.dat[i].name = ZnLabel[i].Text;
