@@ -17,13 +17,13 @@ namespace cc300
             public bool IsValidated;
             public ZoneSchedule.seasons season;
 
-            int maxZones = 32;
+            int maxZones = Core.Zone.MaxZones;
             public int MaxZones 
             {
                 get { return maxZones; }
                 set 
                 {
-                    if (value <= 32)
+                    if (value <= Core.Zone.MaxZones)
                     {
                         maxZones = value;
                     }

@@ -190,16 +190,16 @@ namespace cc300
 			TextBlock headerT = Utils.UI.TextBlock(row, column, BaseGrid, new string[3] { "ISetup", "IBase", "IHdr" }, "T", 2, 30, 0, 0, 16);
 			TextBlock headerSP = Utils.UI.TextBlock(row, column += 3, BaseGrid, new string[3] { "ISetup", "IBase", "IHdr" }, "SP", 2, 30, 0, 0, 16);
 			TextBlock headerHt = Utils.UI.TextBlock(row, column += 3, BaseGrid, new string[3] { "ISetup", "IBase", "IHdr" }, "Ht", 2, 30, 0, 0, 16);
-			if (CC300.dat.sysEnv.dat.zoneModeProfiles[1].IsEnabled)
+			if (CC300.dat.sysEnv.dat.zoneModeProfiles[(int)Zone.Modes.ScheduleHC].IsEnabled)
 			{
 				Label_StCl = Utils.UI.TextBlock(row, column += 3, BaseGrid, new string[3] { "ISetup", "IBase", "IHdr" }, "Cl", 2, 30, 0, 0, 16);
 			}
 			Label_SrLockout = Utils.UI.TextBlock(row, column += 3, BaseGrid, new string[3] { "ISetup", "IBase", "IHdr" }, "SrLk", 2, 30, 0, 0, 16);
-			if (CC300.dat.sysEnv.dat.zoneModeProfiles[12].IsEnabled)
+			if (CC300.dat.sysEnv.dat.zoneModeProfiles[(int)Zone.Modes.CardOut].IsEnabled)
 			{
 				Label_StCard = Utils.UI.TextBlock(row, column += 3, BaseGrid, new string[3] { "ISetup", "IBase", "IHdr" }, "Card", 2, 30, 0, 0, 16);
 			}
-			if (CC300.dat.sysEnv.dat.zoneModeProfiles[13].IsEnabled)
+			if (CC300.dat.sysEnv.dat.zoneModeProfiles[(int)Zone.Modes.WindowOpen].IsEnabled)
 			{
 				Label_StWindowOpen = Utils.UI.TextBlock(row, column += 3, BaseGrid, new string[3] { "ISetup", "IBase", "IHdr" }, "Window", 2, 30, 0, 0, 16);
 			}
@@ -231,21 +231,21 @@ namespace cc300
 				}
 			}
 			row += 2;
-			Id = new TextBlock[32];
-			Label = new TextBlock[32];
-			spMode = new StackPanel[32];
-			Mode = new Button[32, CC300.dat.sysEnv.ModesInUse()];
-			T = new TextBlock[32];
-			SP = new TextBlock[32];
-			StHt = new TextBlock[32];
-			StCl = new TextBlock[32];
-			SrLockout = new CheckBox[32];
-			StCardIn = new TextBlock[32];
-			StWindowOpen = new TextBlock[32];
-			Schedule = new TextBlock[32];
-			ScheduleEdit = new Button[32];
-			Status = new Button[32];
-			for (int zn = 0; zn < 32; zn++)
+			Id = new TextBlock[Core.Zone.MaxZones];
+			Label = new TextBlock[Core.Zone.MaxZones];
+			spMode = new StackPanel[Core.Zone.MaxZones];
+			Mode = new Button[Core.Zone.MaxZones, CC300.dat.sysEnv.ModesInUse()];
+			T = new TextBlock[Core.Zone.MaxZones];
+			SP = new TextBlock[Core.Zone.MaxZones];
+			StHt = new TextBlock[Core.Zone.MaxZones];
+			StCl = new TextBlock[Core.Zone.MaxZones];
+			SrLockout = new CheckBox[Core.Zone.MaxZones];
+			StCardIn = new TextBlock[Core.Zone.MaxZones];
+			StWindowOpen = new TextBlock[Core.Zone.MaxZones];
+			Schedule = new TextBlock[Core.Zone.MaxZones];
+			ScheduleEdit = new Button[Core.Zone.MaxZones];
+			Status = new Button[Core.Zone.MaxZones];
+			for (int zn = 0; zn < Core.Zone.MaxZones; zn++)
 			{
 				Utils.UI.TextBlock(ref Id[zn], (row + zn * 2), Grid.GetColumn(headerZn), BaseGrid, new string[3] { "ISetup", "IBase", "IStd" });
 				Id[zn].HorizontalAlignment = HorizontalAlignment.Left;
@@ -276,18 +276,18 @@ namespace cc300
 				Utils.UI.TextBlock(ref T[zn], (row + zn * 2), Grid.GetColumn(headerT), BaseGrid, new string[3] { "ISetup", "IBase", "IStd" });
 				Utils.UI.TextBlock(ref SP[zn], (row + zn * 2), Grid.GetColumn(headerSP), BaseGrid, new string[3] { "ISetup", "IBase", "IStd" });
 				Utils.UI.TextBlock(ref StHt[zn], (row + zn * 2), Grid.GetColumn(headerHt), BaseGrid, new string[3] { "ISetup", "IBase", "IStd" });
-				if (CC300.dat.sysEnv.dat.zoneModeProfiles[1].IsEnabled)
+				if (CC300.dat.sysEnv.dat.zoneModeProfiles[(int)Zone.Modes.ScheduleHC].IsEnabled)
 				{
 					StCl[zn] = Utils.UI.TextBlock((row + zn * 2), Grid.GetColumn(Label_StCl), BaseGrid, new string[3] { "ISetup", "IBase", "IStd" }, "", 2, 30, 0, 0, 16);
 				}
 				SrLockout[zn] = Utils.UI.CheckBox((row + zn * 2), Grid.GetColumn(Label_SrLockout), BaseGrid, Utils.UI.GridType.Standard,
 					" ", zn, 0, 0, null, false);
 				SrLockout[zn].Tapped += SrLockout_Tapped;
-				if (CC300.dat.sysEnv.dat.zoneModeProfiles[12].IsEnabled)
+				if (CC300.dat.sysEnv.dat.zoneModeProfiles[(int)Zone.Modes.CardOut].IsEnabled)
 				{
 					StCardIn[zn] = Utils.UI.TextBlock((row + zn * 2), Grid.GetColumn(Label_StCard), BaseGrid, new string[3] { "ISetup", "IBase", "IStd" }, "", 2, 30, 0, 0, 16);
 				}
-				if (CC300.dat.sysEnv.dat.zoneModeProfiles[13].IsEnabled)
+				if (CC300.dat.sysEnv.dat.zoneModeProfiles[(int)Zone.Modes.WindowOpen].IsEnabled)
 				{
 					StWindowOpen[zn] = Utils.UI.TextBlock((row + zn * 2), Grid.GetColumn(Label_StWindowOpen), BaseGrid, new string[3] { "ISetup", "IBase", "IStd" }, "", 2, 30, 0, 0, 16);
 				}
@@ -427,7 +427,7 @@ namespace cc300
 		{
 			if (ActiveCC200 >= CC300.dat.cc200.Count) return;
 			int profileIdx = (int)((Button)sender).Tag;
-			for (int i = 0; i < 32; i++)
+			for (int i = 0; i < Core.Zone.MaxZones; i++)
 			{
 				CC300.dat.cc200[ActiveCC200].zone.dat[i].mode = CC300.dat.sysEnv.dat.zoneModeProfiles[profileIdx].mode;
 				RefreshModeButton(i);
@@ -575,7 +575,7 @@ namespace cc300
 			{
 				return;
 			}
-			for (int i = 0; i < 32; i++)
+			for (int i = 0; i < Core.Zone.MaxZones; i++)
 			{
 				if (i < CC300.dat.cc200[ActiveCC200].env.dat.MaxZones)
 				{
@@ -638,7 +638,7 @@ namespace cc300
 						StHt[i].Foreground = new SolidColorBrush(Colors.Black, 1.0);
 						StHt[i].Text = "--";
 					}
-					if (CC300.dat.sysEnv.dat.zoneModeProfiles[1].IsEnabled)
+					if (CC300.dat.sysEnv.dat.zoneModeProfiles[(int)Zone.Modes.ScheduleHC].IsEnabled)
 					{
 						if (CC300.dat.cc200[ActiveCC200].zone.dat[i].IsAC)
 						{
@@ -651,7 +651,7 @@ namespace cc300
 							StCl[i].Text = "--";
 						}
 					}
-					if (CC300.dat.sysEnv.dat.zoneModeProfiles[12].IsEnabled)
+					if (CC300.dat.sysEnv.dat.zoneModeProfiles[(int)Zone.Modes.CardOut].IsEnabled)
 					{
 						if (CC300.dat.cc200[ActiveCC200].zone.dat[i].IsCardOutEnabled)
 						{
@@ -669,7 +669,7 @@ namespace cc300
 							StCardIn[i].Text = "";
 						}
 					}
-					if (CC300.dat.sysEnv.dat.zoneModeProfiles[13].IsEnabled)
+					if (CC300.dat.sysEnv.dat.zoneModeProfiles[(int)Zone.Modes.WindowOpen].IsEnabled)
 					{
 						if (CC300.dat.cc200[ActiveCC200].zone.dat[i].IsWindowOpenEnabled)
 						{
@@ -716,15 +716,15 @@ namespace cc300
 					spMode[i].IsVisible = false;
 					StHt[i].Text = "";
 					SrLockout[i].IsVisible = false;
-					if (CC300.dat.sysEnv.dat.zoneModeProfiles[1].IsEnabled)
+					if (CC300.dat.sysEnv.dat.zoneModeProfiles[(int)Zone.Modes.ScheduleHC].IsEnabled)
 					{
 						StCl[i].Text = "";
 					}
-					if (CC300.dat.sysEnv.dat.zoneModeProfiles[12].IsEnabled)
+					if (CC300.dat.sysEnv.dat.zoneModeProfiles[(int)Zone.Modes.CardOut].IsEnabled)
 					{
 						StCardIn[i].Text = "";
 					}
-					if (CC300.dat.sysEnv.dat.zoneModeProfiles[13].IsEnabled)
+					if (CC300.dat.sysEnv.dat.zoneModeProfiles[(int)Zone.Modes.WindowOpen].IsEnabled)
 					{
 						StWindowOpen[i].Text = "";
 					}
@@ -801,7 +801,7 @@ namespace cc300
 			{
 				return;
 			}
-			for (int zoneIdx = 0; zoneIdx < 32; zoneIdx++)
+			for (int zoneIdx = 0; zoneIdx < Core.Zone.MaxZones; zoneIdx++)
 			{
 				if (zoneIdx < CC300.dat.cc200[ActiveCC200].env.dat.MaxZones)
 				{

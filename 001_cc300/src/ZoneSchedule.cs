@@ -68,9 +68,9 @@ namespace cc300
 
         public ZoneSchedule()
         {
-            znTimeSlots = new ZnTimeSlots[SeasonMax, 32];
+            znTimeSlots = new ZnTimeSlots[SeasonMax, Core.Zone.MaxZones];
             for (int k = 0; k < SeasonMax; k++) // set for all the seasons
-                for (int j = 0; j < 32; j++)    // set for all the slots
+                for (int j = 0; j < Core.Zone.MaxZones; j++)    // set for all the slots
                     znTimeSlots[k, j] = new ZnTimeSlots();
         }
     }
@@ -83,7 +83,7 @@ namespace cc300
 
             public Dat()
             {
-                IsOpen = new bool[8]; 
+                IsOpen = new bool[Lannevio.IO.MaxDI]; 
             }
         }
 
@@ -91,8 +91,8 @@ namespace cc300
 
         public IO() 
         { 
-            dat = new Dat[8]; 
-            for (int j = 0; j < 8; j++)
+            dat = new Dat[Lannevio.IO.MaxIO]; 
+            for (int j = 0; j < Lannevio.IO.MaxIO; j++)
                 dat[j] = new Dat();
         }
 

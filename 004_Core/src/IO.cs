@@ -32,9 +32,9 @@ namespace Core
         /// </summary>
         public static bool IsInUse(int IOIdx)
         {
-            for (int j = 0; j < 16; j++)
+            for (int j = 0; j < Relay.MaxRelay; j++)
             {
-                for (int k = 0; k < 16; k++)
+                for (int k = 0; k < Relay.MaxRelay; k++)
                 {
                     if(Relay.cfg.RelayType[IOIdx,j,k] != Relay.RelayTypeDef.Undef)
                         return (true);

@@ -693,7 +693,7 @@ namespace Core
 					// Only sensor indices 0-7 are compared. prm picks one of two readings and one
 					// of that reading's two setpoints, with a strict greater-than or less-than
 					// test, so equal values give false.
-					if(aux < 8)
+					if(aux < ExSensor.MaxAuxSensor)
 					{
 						switch((ExSensor.ComparisonType)prm)
 					    {
@@ -737,7 +737,7 @@ namespace Core
 			List<string> items = new List<string>();
 
 			// Always returns 16 one-based labels, "Rly #1" to "Rly #16".
-			for(byte Rly = 0; Rly < 16; Rly++) 
+			for(byte Rly = 0; Rly < MaxRelay; Rly++) 
 			{
 				items.Add("Rly #" + (Rly + 1).ToString());
 			}

@@ -33,7 +33,7 @@ public class ZoneControl : Window
         MinHeight = 400;
         MaxWidth = 1450;
         MinWidth = 1450;
-        Id = new TextBlock[32];
+        Id = new TextBlock[Core.Zone.MaxZones];
 
         Avalonia.Controls.Grid baseGrid = this.FindControl<Grid>("BaseGrid");
         Utils.UI.GridBuild(baseGrid, "Card Out/ Window Open", Utils.UI.GridType.Details);
@@ -79,17 +79,17 @@ public class ZoneControl : Window
 
         CC300.dat.cc200[ActiveCC200].pingCompleteEv += ZoneControl_pingCompleteEv;
 
-        Id = new TextBlock[32];
-        ZnLabel = new TextBox[32];
-        ZnType = new TextBlock[32];
-        CardOutIO = new ComboBox[32];
-        CardOutPort = new ComboBox[32];
-        IsCardOutEnabled = new CheckBox[32];
-        WindowOpenIO = new ComboBox[32];
-        WindowOpenPort = new ComboBox[32];
-        IsWindowOpenEnabled = new CheckBox[32];
+        Id = new TextBlock[Core.Zone.MaxZones];
+        ZnLabel = new TextBox[Core.Zone.MaxZones];
+        ZnType = new TextBlock[Core.Zone.MaxZones];
+        CardOutIO = new ComboBox[Core.Zone.MaxZones];
+        CardOutPort = new ComboBox[Core.Zone.MaxZones];
+        IsCardOutEnabled = new CheckBox[Core.Zone.MaxZones];
+        WindowOpenIO = new ComboBox[Core.Zone.MaxZones];
+        WindowOpenPort = new ComboBox[Core.Zone.MaxZones];
+        IsWindowOpenEnabled = new CheckBox[Core.Zone.MaxZones];
         xOffset = 6;//where the first item starts (0-based)
-        for (int i = 0; i < 32; i++)
+        for (int i = 0; i < Core.Zone.MaxZones; i++)
         {
             Id[i] = Utils.UI.TextBlock(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_Id), baseGrid, new string[] { "ISetup", "IBase", "IStd" }, (i + 1).ToString());
             Id[i].HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left;
@@ -97,15 +97,15 @@ public class ZoneControl : Window
                 CC300.dat.cc200[ActiveCC200].zone.dat[i].name,0,26);
             ZnType[i] = Utils.UI.TextBlock(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_ZoneType), baseGrid, new string[] { "ISetup", "IBase", "IStd" },
                 CC300.dat.cc200[ActiveCC200].zone.dat[i].type.ToString());
-            CardOutIO[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_CardOutIO), baseGrid, Utils.UI.ListIdx(8, true, "I/O #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
+            CardOutIO[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_CardOutIO), baseGrid, Utils.UI.ListIdx(Lannevio.IO.MaxIO, true, "I/O #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
                 , CC300.dat.cc200[ActiveCC200].zone.dat[i].IOCardIn);
-            CardOutPort[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_CardOutPort), baseGrid, Utils.UI.ListIdx(8, true, "P #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
+            CardOutPort[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_CardOutPort), baseGrid, Utils.UI.ListIdx(Lannevio.IO.MaxDI, true, "P #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
                 , CC300.dat.cc200[ActiveCC200].zone.dat[i].PortCardIn);
             IsCardOutEnabled[i] = Utils.UI.CheckBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_CardOutEn), baseGrid, Utils.UI.GridType.DetailsPage, " ",
                 IsChecked: CC300.dat.cc200[ActiveCC200].zone.dat[i].IsCardOutEnabled);
-            WindowOpenIO[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_WindowOpenIO), baseGrid, Utils.UI.ListIdx(8, true, "I/O #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
+            WindowOpenIO[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_WindowOpenIO), baseGrid, Utils.UI.ListIdx(Lannevio.IO.MaxIO, true, "I/O #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
                 , CC300.dat.cc200[ActiveCC200].zone.dat[i].IOWindowOpen);
-            WindowOpenPort[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_WindowOpenPort), baseGrid, Utils.UI.ListIdx(8, true, "P #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
+            WindowOpenPort[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_WindowOpenPort), baseGrid, Utils.UI.ListIdx(Lannevio.IO.MaxDI, true, "P #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
                 , CC300.dat.cc200[ActiveCC200].zone.dat[i].PortWindowOpen);
             IsWindowOpenEnabled[i] = Utils.UI.CheckBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_WindowOpenEn), baseGrid, Utils.UI.GridType.DetailsPage, " ",
                 IsChecked: CC300.dat.cc200[ActiveCC200].zone.dat[i].IsWindowOpenEnabled);
@@ -116,7 +116,7 @@ public class ZoneControl : Window
     }
     void RefreshPage()
     {
-        for (int i = 0; i < 32; i++)
+        for (int i = 0; i < Core.Zone.MaxZones; i++)
         {
             if (i < CC300.dat.cc200[ActiveCC200].env.dat.MaxZones)
             {
@@ -161,7 +161,7 @@ public class ZoneControl : Window
 
     private void Properties_Closing(object? sender, CancelEventArgs e)
     {
-        for (int i = 0; i < 32; i++)
+        for (int i = 0; i < Core.Zone.MaxZones; i++)
         {
             CC300.dat.cc200[ActiveCC200].zone.dat[i].name = ZnLabel[i].Text ?? "";
             CC300.dat.cc200[ActiveCC200].zone.dat[i].IOCardIn = CardOutIO[i].SelectedIndex;

@@ -33,9 +33,9 @@ namespace cc300.Setup
             Grid baseGrid = this.FindControl<Grid>("BaseGrid");
             UI.GridBuild(baseGrid, "Environment", UI.GridType.Key, false, false, false, false, 0);
 
-            ZnId = new TextBlock[32];
-            ZnLabel = new TextBox[32];
-            ZnType = new ComboBox[32];
+            ZnId = new TextBlock[Core.Zone.MaxZones];
+            ZnLabel = new TextBox[Core.Zone.MaxZones];
+            ZnType = new ComboBox[Core.Zone.MaxZones];
 
             CC300.dat.cc200[CC200Idx].modbusMasterRcvdEv += CC200_modbusMasterRcvdEv;
             CC300.dat.cc200[CC200Idx].pingCompleteEv += CC200_pingCompleteEv;
@@ -50,7 +50,7 @@ namespace cc300.Setup
             int x = 5;
             int width = 3;
 
-            for (int i = 0; i < 32; i++)
+            for (int i = 0; i < Core.Zone.MaxZones; i++)
             {
                 if (i == 0)
                 {
@@ -79,7 +79,7 @@ namespace cc300.Setup
         {
             await Dispatcher.UIThread.InvokeAsync(() =>
             {
-                for (int i = 0; i < 32; i++)
+                for (int i = 0; i < Core.Zone.MaxZones; i++)
                 {
                     if (i < CC300.dat.cc200[cc200Idx].env.dat.MaxZones)
                     {
@@ -154,7 +154,7 @@ namespace cc300.Setup
         }
         void CC200_Closing(object sender, CancelEventArgs e)
         {
-            for (int i = 0; i < 32; i++)
+            for (int i = 0; i < Core.Zone.MaxZones; i++)
             {
                 CC300.dat.cc200[cc200Idx].zone.dat[i].name = ZnLabel[i].Text;
                 CC300.dat.cc200[cc200Idx].zone.dat[i].type = (Lannevio.Zone.Type)ZnType[i].SelectedIndex;
