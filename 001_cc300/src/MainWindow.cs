@@ -108,7 +108,7 @@ namespace cc300
 			App.EvHeartBeat -= App_EvHeartBeat;
 			Closing -= MainWindow_Closing;
 			Closing += MainWindow_Closing;
-			Utils.UI.GridBuild(BaseGrid, "", Utils.UI.GridType.Main, false, false, false, false, 0);
+			Utils.UI.GridBuild(BaseGrid, "", Utils.UI.GridType.CC300, false, false, false, false, 0);
 
 			Image image = new Image();
 			image.Stretch = Stretch.Fill;
@@ -177,8 +177,8 @@ namespace cc300
 			spacer = new TextBlock();
 			spacer.Height = 40.0;
 			sidePanel.Children.Add(spacer);
-			TextBlockDate = Utils.UI.TextBlock(sidePanel, "Date", Utils.UI.GridType.None, Utils.UI.TxtType.Std, 200, 20, TextWrapping.Wrap);
-			TextBlockTime = Utils.UI.TextBlock(sidePanel, "Time", Utils.UI.GridType.None, Utils.UI.TxtType.Std, 200, 20, TextWrapping.Wrap);
+			TextBlockDate = Utils.UI.TextBlock(sidePanel, "Date", Utils.UI.GridType.Setup, Utils.UI.TxtType.Txt, 200, 20, TextWrapping.Wrap);
+			TextBlockTime = Utils.UI.TextBlock(sidePanel, "Time", Utils.UI.GridType.Setup, Utils.UI.TxtType.Txt, 200, 20, TextWrapping.Wrap);
 
 			int row = 6;
 			int column = 3;
@@ -223,7 +223,7 @@ namespace cc300
 			{
 				if (CC300.dat.sysEnv.dat.zoneModeProfiles[i].IsMode && CC300.dat.sysEnv.dat.zoneModeProfiles[i].IsEnabled)
 				{
-					GMode[buttonIdx] = Utils.UI.ImageButton(CC300.dat.sysEnv.dat.zoneModeProfiles[i].ImageSrc, Utils.UI.GridType.Standard, i, 24, 24);
+					GMode[buttonIdx] = Utils.UI.ImageButton(CC300.dat.sysEnv.dat.zoneModeProfiles[i].ImageSrc, Utils.UI.GridType.Setup, i, 24, 24);
 					GMode[buttonIdx].Tag = i;
 					GMode[buttonIdx].Click += GMode_Click;
 					modePanel.Children.Add(GMode[buttonIdx]);
@@ -267,7 +267,7 @@ namespace cc300
 				{
 					if (CC300.dat.sysEnv.dat.zoneModeProfiles[modeIdx].IsMode && CC300.dat.sysEnv.dat.zoneModeProfiles[modeIdx].IsEnabled)
 					{
-						Mode[zn, modeButtonIdx] = Utils.UI.ImageButton(CC300.dat.sysEnv.dat.zoneModeProfiles[modeIdx].ImageSrc, Utils.UI.GridType.Standard, ((zn * 100) + modeIdx), 24, 24);
+						Mode[zn, modeButtonIdx] = Utils.UI.ImageButton(CC300.dat.sysEnv.dat.zoneModeProfiles[modeIdx].ImageSrc, Utils.UI.GridType.Setup, ((zn * 100) + modeIdx), 24, 24);
 						Mode[zn, modeButtonIdx].Click += Mode_Click;
 						spMode[zn].Children.Add(Mode[zn, modeButtonIdx]);
 						modeButtonIdx++;
@@ -280,7 +280,7 @@ namespace cc300
 				{
 					StCl[zn] = Utils.UI.TextBlock((row + zn * 2), Grid.GetColumn(Label_StCl), BaseGrid, new string[3] { "ISetup", "IBase", "IStd" }, "", 2, 30, 0, 0, 16);
 				}
-				SrLockout[zn] = Utils.UI.CheckBox((row + zn * 2), Grid.GetColumn(Label_SrLockout), BaseGrid, Utils.UI.GridType.Standard,
+				SrLockout[zn] = Utils.UI.CheckBox((row + zn * 2), Grid.GetColumn(Label_SrLockout), BaseGrid, Utils.UI.GridType.Setup,
 					" ", zn, 0, 0, null, false);
 				SrLockout[zn].Tapped += SrLockout_Tapped;
 				if (CC300.dat.sysEnv.dat.zoneModeProfiles[(int)Zone.Modes.CardOut].IsEnabled)
@@ -291,11 +291,11 @@ namespace cc300
 				{
 					StWindowOpen[zn] = Utils.UI.TextBlock((row + zn * 2), Grid.GetColumn(Label_StWindowOpen), BaseGrid, new string[3] { "ISetup", "IBase", "IStd" }, "", 2, 30, 0, 0, 16);
 				}
-				Status[zn] = Utils.UI.Button((row + zn * 2), Grid.GetColumn(headerStatus), BaseGrid, Utils.UI.GridType.Standard, Utils.UI.CtrlWidth.Small, "!", zn, 40, null);
+				Status[zn] = Utils.UI.Button((row + zn * 2), Grid.GetColumn(headerStatus), BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.Short, "!", zn, 40, null);
 				Status[zn].Height = 28.0;
 				Status[zn].HorizontalAlignment = HorizontalAlignment.Left;
 				Status[zn].Click += Status_Click;
-				ScheduleEdit[zn] = Utils.UI.Button((row + zn * 2), Grid.GetColumn(headerSchedule), BaseGrid, Utils.UI.GridType.Standard, Utils.UI.CtrlWidth.Small, "Edit", zn, 40, null);
+				ScheduleEdit[zn] = Utils.UI.Button((row + zn * 2), Grid.GetColumn(headerSchedule), BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.Short, "Edit", zn, 40, null);
 				ScheduleEdit[zn].Height = 28.0;
 				ScheduleEdit[zn].HorizontalAlignment = HorizontalAlignment.Left;
 				ScheduleEdit[zn].Click += ScheduleEdit_Click;
@@ -304,9 +304,9 @@ namespace cc300
 
 				Schedule[zn].Height = 18.0;
 			}
-			MasterSchedule = Utils.UI.ComboBox(2, Grid.GetColumn(headerSchedule), BaseGrid, Utils.Enumeration.GetEnumList<ZoneSchedule.seasons>(), Utils.UI.GridType.Main, Utils.UI.CtrlWidth.Standard, (int)CC300.dat.sysEnv.dat.ActiveSeason, false, null, 0, 0);
+			MasterSchedule = Utils.UI.ComboBox(2, Grid.GetColumn(headerSchedule), BaseGrid, Utils.Enumeration.GetEnumList<ZoneSchedule.seasons>(), Utils.UI.GridType.CC300, Utils.UI.CtrlWidth.Std, (int)CC300.dat.sysEnv.dat.ActiveSeason, false, null, 0, 0);
 			MasterSchedule.SelectionChanged += MasterSchedule_SelectionChanged;
-			ButtonZoneControl = Utils.UI.Button(2, Grid.GetColumn(headerSchedule) + 12, BaseGrid, Utils.UI.GridType.Main, Utils.UI.CtrlWidth.Standard, "Zone Control", 0, 0, null);
+			ButtonZoneControl = Utils.UI.Button(2, Grid.GetColumn(headerSchedule) + 12, BaseGrid, Utils.UI.GridType.CC300, Utils.UI.CtrlWidth.Std, "Zone Control", 0, 0, null);
 			ButtonZoneControl.Click += ButtonZoneControl_Click;
 			Label_ErrorMsg = Utils.UI.TextBlock(1, Grid.GetColumn(headerZn), BaseGrid, new string[3] { "IBase", "ISetup", "IErr" }, "", 2, 30, 0, 0, 16);
 			RefreshCC200s();

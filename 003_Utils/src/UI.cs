@@ -16,9 +16,9 @@ namespace Utils
 {
     public class UI
     {
-        public enum GridType { User, Setup, CC300, Main = CC300, Key = CC300, Row = CC300, Details = CC300, Standard = Setup, Col = Setup, DetailsPage = Setup, Form = Setup, None = Setup }
-        public enum TxtType { Hrd, Txt, Comment, Space, Std = Txt, TextWrap = Txt, Sub = Comment }
-        public enum CtrlWidth { Std, Short, Wide, Num, L1, L2, L3, Small = Short, MinWidth = Std, Standard = Std, SameAsRow = Std, SpinBox = Num }
+        public enum GridType { User, Setup, CC300 }
+        public enum TxtType { Hrd, Txt, Comment, Space }
+        public enum CtrlWidth { Std, Short, Wide, Num, L1, L2, L3 }
         public enum BackLightControl { OFF, ON }
         private enum ImageButtonType { Std, Lg }
 

@@ -25,7 +25,7 @@ namespace cc300.Schedule
 
             SysEnv.Dat sys = CC300.dat.sysEnv.dat;
             ZoneSchedule.ZnTimeSlots slots = CC300.dat.cc200[cc200Idx].Schedule.znTimeSlots[season, zoneIdx];
-            UI.GridBuild(BaseGrid, "Schedule", UI.GridType.Key, false, false, false, false, 0);
+            UI.GridBuild(BaseGrid, "Schedule", UI.GridType.CC300, false, false, false, false, 0);
             Title = "Schedule - Zone " + (zoneIdx + 1) + " - " + _season;
             UI.TextBlock(3, 2, BaseGrid, new[] { "IBase", "ISetup", "IHdr" },
                 "Zone " + (zoneIdx + 1) + ": " + CC300.dat.cc200[cc200Idx].zone.dat[zoneIdx].name + " (" + _season + ")");

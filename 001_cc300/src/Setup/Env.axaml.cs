@@ -39,7 +39,7 @@ namespace cc300.Setup
 
 
             Grid baseGrid = this.FindControl<Grid>("BaseGrid");
-            UI.GridBuild(baseGrid, "Environment", UI.GridType.Key, false, false, false, false, 0);
+            UI.GridBuild(baseGrid, "Environment", UI.GridType.CC300, false, false, false, false, 0);
 
             int row = 2;
             int Irow = row + 8;
@@ -78,7 +78,7 @@ namespace cc300.Setup
 
                 }
 
-                CheckBoxIsEnabled[i] = UI.CheckBox(x2, row, baseGrid, UI.GridType.Form, CC300.dat.sysEnv.dat.zoneModeProfiles[i].statelabel, 0, 0, 0, null,
+                CheckBoxIsEnabled[i] = UI.CheckBox(x2, row, baseGrid, UI.GridType.Setup, CC300.dat.sysEnv.dat.zoneModeProfiles[i].statelabel, 0, 0, 0, null,
                     CC300.dat.sysEnv.dat.zoneModeProfiles[i].IsEnabled);
                 CheckBoxIsEnabled[i].IsEnabled = i != 0;
 
@@ -86,22 +86,22 @@ namespace cc300.Setup
                 ModeButtonImg[i].IsVisible = CC300.dat.sysEnv.dat.zoneModeProfiles[i].IsMode;
                 
                 LabelSP[i] = UI.TextBlock(x2, row2, baseGrid, new[] { "IBase", "ISetup", "IStd" }, CC300.dat.sysEnv.dat.zoneModeProfiles[i].labelSP);
-                SP[i] = UI.ComboBoxNum(x2, SBrow, baseGrid, 0, CC300.dat.sysEnv.dat.MaxSP, true, UI.GridType.Form, UI.CtrlWidth.SpinBox, CC300.dat.sysEnv.dat.zoneModeProfiles[i].SP);
+                SP[i] = UI.ComboBoxNum(x2, SBrow, baseGrid, 0, CC300.dat.sysEnv.dat.MaxSP, true, UI.GridType.Setup, UI.CtrlWidth.Num, CC300.dat.sysEnv.dat.zoneModeProfiles[i].SP);
 
                 if (i == 0)
                 {
                     UI.TextBlock(x2, TMinRow, baseGrid, new[] { "IBase", "ISetup", "IStd" }, "SP OFF");
-                    SP_Off = UI.ComboBoxNum(x2, IOrow, baseGrid, 0, CC300.dat.sysEnv.dat.MaxSP, true, UI.GridType.Form, UI.CtrlWidth.SpinBox, CC300.dat.sysEnv.dat.zoneModeProfiles[i].SP_OFF);
+                    SP_Off = UI.ComboBoxNum(x2, IOrow, baseGrid, 0, CC300.dat.sysEnv.dat.MaxSP, true, UI.GridType.Setup, UI.CtrlWidth.Num, CC300.dat.sysEnv.dat.zoneModeProfiles[i].SP_OFF);
 
                     UI.TextBlock(x2, OProw, baseGrid, new[] { "IBase", "ISetup", "IStd" }, "Setback");
-                    SB = UI.ComboBoxNum(x2, SBValrow, baseGrid, 0, CC300.dat.sysEnv.dat.MinSB, true, UI.GridType.Form, UI.CtrlWidth.SpinBox, CC300.dat.sysEnv.dat.zoneModeProfiles[i].SB);
+                    SB = UI.ComboBoxNum(x2, SBValrow, baseGrid, 0, CC300.dat.sysEnv.dat.MinSB, true, UI.GridType.Setup, UI.CtrlWidth.Num, CC300.dat.sysEnv.dat.zoneModeProfiles[i].SB);
 
                 }
 
                 LabelTMin[i] = UI.TextBlock(x2, TMinRow, baseGrid, new[] { "IBase", "ISetup", "IStd" }, CC300.dat.sysEnv.dat.zoneModeProfiles[i].labelTMins);
                 LabelTMin[i].IsVisible = CC300.dat.sysEnv.dat.zoneModeProfiles[i].IsTimer;
 
-                TMin[i] = UI.ComboBoxNum(x2, IOrow, baseGrid, 0, CC300.dat.sysEnv.dat.MaxSP, false, UI.GridType.Form, UI.CtrlWidth.SpinBox, CC300.dat.sysEnv.dat.zoneModeProfiles[i].TMins);
+                TMin[i] = UI.ComboBoxNum(x2, IOrow, baseGrid, 0, CC300.dat.sysEnv.dat.MaxSP, false, UI.GridType.Setup, UI.CtrlWidth.Num, CC300.dat.sysEnv.dat.zoneModeProfiles[i].TMins);
                 TMin[i].IsVisible = CC300.dat.sysEnv.dat.zoneModeProfiles[i].IsTimer;
 
                 Description[i] = UI.TextBlock(x2, Commentrow, baseGrid, new[] { "IBase", "ISetup", "IStd" }, CC300.dat.sysEnv.dat.zoneModeProfiles[i].description);

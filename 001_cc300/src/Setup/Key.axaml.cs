@@ -30,7 +30,7 @@ namespace cc300.Setup
             MinWidth = 660;
 
             Grid baseGrid = this.FindControl<Grid>("BaseGrid");
-            UI.GridBuild(baseGrid, "Modes", UI.GridType.Key, false, false, false, false, 0);
+            UI.GridBuild(baseGrid, "Modes", UI.GridType.CC300, false, false, false, false, 0);
 
             
             int row2 = 6;
@@ -41,7 +41,7 @@ namespace cc300.Setup
             TextBoxKey = UI.TextBox(x2, row3, baseGrid, new[] { "IBase", "ISetup", "IStd" }, "");
             UI.TextBlock(x2 = x2 + width, row2, baseGrid, new[] { "IBase", "ISetup", "IHdr" }, "New Password");
             TextBoxNewKey = UI.TextBox(x2, row3, baseGrid, new[] { "IBase", "ISetup", "IStd" }, "");
-            CheckBoxKey = UI.CheckBox(x2 = x2 + row2, row2, baseGrid, UI.GridType.Form, "Enable Key", 0, 0, 0, null,
+            CheckBoxKey = UI.CheckBox(x2 = x2 + row2, row2, baseGrid, UI.GridType.Setup, "Enable Key", 0, 0, 0, null,
                 CC300.dat.sysEnv.dat.IsKeyEnabled);
 
             Button buttonSave = UI.Button(x2 = x2 + width, row2 + 1, baseGrid, new[] { "IBase", "ISetup", "IStd" }, "Save");

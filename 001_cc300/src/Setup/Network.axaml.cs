@@ -41,14 +41,14 @@ namespace cc300.Setup
             MinWidth = 1450;
 
             Grid grid_base = this.FindControl<Grid>("BaseGrid");
-            Utils.UI.GridBuild(grid_base, "Properties", Utils.UI.GridType.Row, false, false, false, false, 0);
+            Utils.UI.GridBuild(grid_base, "Properties", Utils.UI.GridType.CC300, false, false, false, false, 0);
             int rmax = 80;
             int rRow = 3;
             int pcol = 6;
 
 
 
-            Button BtnNew = Utils.UI.Button(rRow, pcol, grid_base, Utils.UI.GridType.Col, Utils.UI.CtrlWidth.SameAsRow, "New", 0, 140);
+            Button BtnNew = Utils.UI.Button(rRow, pcol, grid_base, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.Std, "New", 0, 140);
             BtnNew.Click += NewCC200_Click;
             pcol = pcol + 6;
             Image vlSeparation = Utils.UI.Image(rRow, pcol - 1, 30, 1, grid_base, Utils.UI.AssetSource("VerticalLineSetup.png"));
@@ -64,7 +64,7 @@ namespace cc300.Setup
             Grid.SetColumnSpan(SP_Ports, 30);
             Grid.SetRowSpan(SP_Ports, rmax);
             grid_base.Children.Add(SP_Ports);
-            status = Utils.UI.TextBlock(7, 2, grid_base, Utils.UI.GridType.Col, Utils.UI.TxtType.Sub, "test", 2, 30, 300, 20, null);
+            status = Utils.UI.TextBlock(7, 2, grid_base, Utils.UI.GridType.Setup, Utils.UI.TxtType.Comment, "test", 2, 30, 300, 20, null);
             Refresh();
             this.Closing += Properties_Closing;
             this.Show();

@@ -34,7 +34,7 @@ namespace cc300.Setup
             MinWidth = 660;
 
             Grid grid_base = this.FindControl<Grid>("BaseGrid");
-            Utils.UI.GridBuildRet retBase = Utils.UI.GridBuild(grid_base, "Modes", Utils.UI.GridType.Row, false, false, false, false, 0);
+            Utils.UI.GridBuildRet retBase = Utils.UI.GridBuild(grid_base, "Modes", Utils.UI.GridType.CC300, false, false, false, false, 0);
 
             int rhdr = 6;
             int rRow = rhdr + 12;

@@ -36,7 +36,7 @@ public class ZoneControl : Window
         Id = new TextBlock[Core.Zone.MaxZones];
 
         Avalonia.Controls.Grid baseGrid = this.FindControl<Grid>("BaseGrid");
-        Utils.UI.GridBuild(baseGrid, "Card Out/ Window Open", Utils.UI.GridType.Details);
+        Utils.UI.GridBuild(baseGrid, "Card Out/ Window Open", Utils.UI.GridType.CC300);
 
         int xyStep = 6;
 
@@ -64,16 +64,16 @@ public class ZoneControl : Window
         xOffset = xOffset + 3;//move the info to the right
 
         TextBlock lblCardInOut = Utils.UI.TextBlock(xOffset, yRow, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "Card In/Out");
-        TextBlock lblCardInOutInfo = Utils.UI.TextBlock(xOffset = xOffset + 2, yRow, baseGrid, Utils.UI.GridType.DetailsPage, Utils.UI.TxtType.TextWrap,
+        TextBlock lblCardInOutInfo = Utils.UI.TextBlock(xOffset = xOffset + 2, yRow, baseGrid, Utils.UI.GridType.Setup, Utils.UI.TxtType.Txt,
 "When the Digital Input is OPEN the Card is OUT. The set-point follow the programmed Card out set-point set in the environment.  " +
 "When the Digital Input is CLOSED the Card is IN. The Set-point follows the schedule.", 8, 30, 380);
         xOffset = xOffset + 8;
         TextBlock lblWindowOpenClosed = Utils.UI.TextBlock(xOffset, yRow, baseGrid, new string[] { "ISetup", "IBase", "IHdr" }, "Window Open/Closed");
-        TextBlock lblWindowOpenClosedInfo = Utils.UI.TextBlock(xOffset = xOffset + 2, yRow, baseGrid, Utils.UI.GridType.DetailsPage, Utils.UI.TxtType.TextWrap,
+        TextBlock lblWindowOpenClosedInfo = Utils.UI.TextBlock(xOffset = xOffset + 2, yRow, baseGrid, Utils.UI.GridType.Setup, Utils.UI.TxtType.Txt,
 "When the Digital Input is OPEN the Window is Open. The set-point follow the programmed Window Open set-point set in the environment. " +
 "When the Digital Input is CLOSED the Window is Closed. The set-point follows the schedule set-point. Window Open taked precedence over all other states. The set-point follows the programmed Window Open Set-point set in the environment.", 14, 30, 380);
 
-        Button btnGetZoneTypes = Utils.UI.Button(3, yRow + 14, baseGrid, Utils.UI.GridType.DetailsPage, Utils.UI.CtrlWidth.MinWidth, "Get Zone Types");
+        Button btnGetZoneTypes = Utils.UI.Button(3, yRow + 14, baseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.Std, "Get Zone Types");
 
         btnGetZoneTypes.Click += GetZnTypes_Click;
 
@@ -97,17 +97,17 @@ public class ZoneControl : Window
                 CC300.dat.cc200[ActiveCC200].zone.dat[i].name,0,26);
             ZnType[i] = Utils.UI.TextBlock(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_ZoneType), baseGrid, new string[] { "ISetup", "IBase", "IStd" },
                 CC300.dat.cc200[ActiveCC200].zone.dat[i].type.ToString());
-            CardOutIO[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_CardOutIO), baseGrid, Utils.UI.ListIdx(Lannevio.IO.MaxIO, true, "I/O #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
+            CardOutIO[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_CardOutIO), baseGrid, Utils.UI.ListIdx(Lannevio.IO.MaxIO, true, "I/O #"), Utils.UI.GridType.CC300, Utils.UI.CtrlWidth.Std
                 , CC300.dat.cc200[ActiveCC200].zone.dat[i].IOCardIn);
-            CardOutPort[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_CardOutPort), baseGrid, Utils.UI.ListIdx(Lannevio.IO.MaxDI, true, "P #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
+            CardOutPort[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_CardOutPort), baseGrid, Utils.UI.ListIdx(Lannevio.IO.MaxDI, true, "P #"), Utils.UI.GridType.CC300, Utils.UI.CtrlWidth.Std
                 , CC300.dat.cc200[ActiveCC200].zone.dat[i].PortCardIn);
-            IsCardOutEnabled[i] = Utils.UI.CheckBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_CardOutEn), baseGrid, Utils.UI.GridType.DetailsPage, " ",
+            IsCardOutEnabled[i] = Utils.UI.CheckBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_CardOutEn), baseGrid, Utils.UI.GridType.Setup, " ",
                 IsChecked: CC300.dat.cc200[ActiveCC200].zone.dat[i].IsCardOutEnabled);
-            WindowOpenIO[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_WindowOpenIO), baseGrid, Utils.UI.ListIdx(Lannevio.IO.MaxIO, true, "I/O #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
+            WindowOpenIO[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_WindowOpenIO), baseGrid, Utils.UI.ListIdx(Lannevio.IO.MaxIO, true, "I/O #"), Utils.UI.GridType.CC300, Utils.UI.CtrlWidth.Std
                 , CC300.dat.cc200[ActiveCC200].zone.dat[i].IOWindowOpen);
-            WindowOpenPort[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_WindowOpenPort), baseGrid, Utils.UI.ListIdx(Lannevio.IO.MaxDI, true, "P #"), Utils.UI.GridType.Details, Utils.UI.CtrlWidth.MinWidth
+            WindowOpenPort[i] = Utils.UI.ComboBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_WindowOpenPort), baseGrid, Utils.UI.ListIdx(Lannevio.IO.MaxDI, true, "P #"), Utils.UI.GridType.CC300, Utils.UI.CtrlWidth.Std
                 , CC300.dat.cc200[ActiveCC200].zone.dat[i].PortWindowOpen);
-            IsWindowOpenEnabled[i] = Utils.UI.CheckBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_WindowOpenEn), baseGrid, Utils.UI.GridType.DetailsPage, " ",
+            IsWindowOpenEnabled[i] = Utils.UI.CheckBox(xOffset + (i) * 2, Avalonia.Controls.Grid.GetColumn(Header_WindowOpenEn), baseGrid, Utils.UI.GridType.Setup, " ",
                 IsChecked: CC300.dat.cc200[ActiveCC200].zone.dat[i].IsWindowOpenEnabled);
         }
         RefreshPage();

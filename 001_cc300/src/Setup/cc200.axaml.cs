@@ -31,7 +31,7 @@ namespace cc300.Setup
             MinWidth = 580;
 
             Grid baseGrid = this.FindControl<Grid>("BaseGrid");
-            UI.GridBuild(baseGrid, "Environment", UI.GridType.Key, false, false, false, false, 0);
+            UI.GridBuild(baseGrid, "Environment", UI.GridType.CC300, false, false, false, false, 0);
 
             ZnId = new TextBlock[Core.Zone.MaxZones];
             ZnLabel = new TextBox[Core.Zone.MaxZones];
