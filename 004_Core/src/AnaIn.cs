@@ -3,10 +3,8 @@
  * comment, and a value kept in T. Default sizes every grid by IO.MaxModule and IO.MaxProbeInput.
  * DataIO streams them module by module, input by input.
  */
-using Avalonia.Layout;
 using System;
 using System.Collections.Generic;
-using System.Security.Cryptography.X509Certificates;
 
 namespace Core
 {

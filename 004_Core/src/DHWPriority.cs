@@ -4,7 +4,6 @@
  * given by module and input index. Default gives the starting set, and DataIO streams all ten
  * fields in declaration order.
  */
-using Avalonia;
 using Utils;
 
 namespace Core

@@ -1,7 +1,6 @@
 /*
  * Registers the differential module with a single enable flag. Default resets it by replacing Dat.
  */
-using Avalonia;
 using System;
 using Utils;
 

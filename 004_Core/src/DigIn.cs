@@ -5,7 +5,6 @@
  * re-initialises all zones, and when none remain it restores the saved values and re-initialises
  * again. Only the function table is persisted.
  */
-using Avalonia.Layout;
 using System;
 using System.Collections.Generic;
 

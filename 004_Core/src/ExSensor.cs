@@ -5,7 +5,6 @@
  * per-sensor order. The list helpers produce 1-based labels for 0-based indices, which UI pickers
  * can use.
  */
-using Avalonia.Layout;
 using System;
 using System.Collections.Generic;
 

@@ -4,9 +4,6 @@
  */
 using System;
 using Utils;
-using System.Linq.Expressions;
-using System.Runtime.CompilerServices;
-using System.Diagnostics.Tracing;
 
 namespace Core
 {
