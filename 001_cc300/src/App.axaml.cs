@@ -25,12 +25,11 @@ namespace cc300
             }
             
             base.OnFrameworkInitializationCompleted();
-            // タイマのインスタンスを生成する
+            // the heartbeat timer, once a second
             TimerState ts = new TimerState
             {
                 Counter = 0
             };
-            // timerCallback---
             HeartBeat = new System.Threading.Timer(TimerTask, ts, 0, 1000);
 
 
@@ -41,7 +40,7 @@ namespace cc300
         }
         private static void TimerTask(object? timerState)
         {
-            // タイマーイベントハンドラ
+            // timer event handler
             EvHeartBeat?.Invoke();
         }
 

@@ -201,7 +201,6 @@ namespace cc300
 
             byte[] XmitBuf = new byte[8];
             XmitBuf[0] = (byte)SlaAddr;
-            slaAddr = SlaAddr;
             XmitBuf[1] = 0x03;
             XmitBuf[2] = (byte)(regAddr >> 8);
             XmitBuf[3] = (byte)(regAddr & 0x00ff);

@@ -83,7 +83,6 @@ namespace Core
                     for (int k = 0; k < MaxAuxSensorSp; k++)
                     {
                         cfg.sp[i, j, k] = 20;
-                        cfg.sp[i, j, k] = 20;
                     }
                 }
             }
