@@ -9,7 +9,7 @@ here=$(cd "$(dirname "$0")" && pwd)
 table=${1:-$here/cc200/table.txt}
 run=$(mktemp -d)
 dotnet build -v:q "$here/cc200" >/dev/null
-dotnet build -v:q "$here/../001_cc300" >/dev/null
+dotnet build -v:q "$here/../cc300" >/dev/null
 socat pty,raw,echo=0,link="$run/stub" pty,raw,echo=0,link="$run/app" &
 socat_pid=$!
 trap 'kill $socat_pid $stub_pid 2>/dev/null; rm -f /dev/ttyUSB0; rm -rf "$run"' EXIT
@@ -17,4 +17,4 @@ while [ ! -e "$run/stub" ] || [ ! -e "$run/app" ]; do sleep 0.1; done
 dotnet "$here/cc200/bin/Debug/net10.0/cc200stub.dll" "$run/stub" "$table" &
 stub_pid=$!
 ln -sf "$(readlink -f "$run/app")" /dev/ttyUSB0
-unshare -m sh -c "mount -t tmpfs none /sys/class && exec dotnet '$here/../001_cc300/bin/Debug/net10.0/cc300.dll'"
+unshare -m sh -c "mount -t tmpfs none /sys/class && exec dotnet '$here/../cc300/bin/Debug/net10.0/cc300.dll'"
