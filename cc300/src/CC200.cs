@@ -26,15 +26,15 @@ namespace cc300
 
         public CC200()
         {
-            _CC200("", "", 0, false);
+            Init("", "", 0, false);
         }
 
         public CC200(string _name, string _port, int _addr, bool _IsValidated)
         {
-            _CC200(_name, _port, _addr, _IsValidated);
+            Init(_name, _port, _addr, _IsValidated);
         }
 
-        public void _CC200(string _name, string _port, int _addr, bool _IsValidated)
+        public void Init(string _name, string _port, int _addr, bool _IsValidated)
         {
             env = new Env(_name, _port, _addr, _IsValidated);
             zone = new Zone();
