@@ -54,13 +54,20 @@ namespace cc300.Tests
             return controller;
         }
 
+        /// <summary>
+        /// Runs the poll steps one by one, each after the reply to the one before.
+        /// </summary>
         private static void RunSteps(CC200 cc200, int steps)
         {
-            for (int i = 0; i < steps; i++)
+            int replies = 0;
+            CC200.ModbusMasterRcvdEv counter = () => replies++;
+            cc200.modbusMasterRcvdEv += counter;
+            for (int n = 1; n <= steps; n++)
             {
                 cc200.Run();
-                Thread.Sleep(150);
+                Assert.True(SpinWait.SpinUntil(() => replies >= n, 2000));
             }
+            cc200.modbusMasterRcvdEv -= counter;
         }
 
         [Fact]
