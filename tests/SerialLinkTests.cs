@@ -108,8 +108,6 @@ namespace cc300.Tests
             using var pty = new PtyPair();
             StartStandIn(pty.A, "MaxZones = 2\nZone1 = Hall, 19, 0, 21, 0, 2, 5\nZone2 = Den, 22, 0, 20, 0, 8, 1\n");
             CC200 cc200 = FreshWithController(2, pty.B);
-            int replies = 0;
-            cc200.modbusMasterRcvdEv += () => replies++;
             // opened as the main window opens it on a double-click; the dispatcher is not run while
             // the upload goes on, so that no other window's heartbeat puts a poll in its way
             Setup.CC200 page = new Setup.CC200(0);
@@ -125,11 +123,7 @@ namespace cc300.Tests
 
             labels[0].Text = "Lounge";
             types[0].SelectedIndex = (int)Lannevio.Zone.Type.UFH;
-            for (int n = replies + 1, last = replies + 3; n <= last; n++)
-            {
-                cc200.Run();
-                Assert.True(SpinWait.SpinUntil(() => replies >= n, 2000));
-            }
+            RunSteps(cc200, 3);
             Dispatcher.UIThread.RunJobs();
             Assert.Equal(("Lounge", (int)Lannevio.Zone.Type.UFH), (labels[0].Text, types[0].SelectedIndex));
 
